@@ -1,7 +1,7 @@
 using System;
 using Autodesk.Geometry3D;
 using Microsoft.Xna.Framework;
-using Autodesk.Viper.Geometry3D.Resources;
+using Autodesk.Geometry3D.Resources;
 using ViperEngine;
 using ImmutableArray = Autodesk.Sequences.ImmutableArray;
 using Autodesk.Sequences;

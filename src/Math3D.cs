@@ -192,7 +192,7 @@ namespace Autodesk.Geometry3D
             return matrix;
         }
 
-        public static IArray<float> Array_from_Matrix(Matrix matrix)
+        public static IArray<float> Array_from_Matrix(this Matrix matrix)
         {
             // Row-major order, M11 first through M44.
             return ImmutableArray.Create(new[]{

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework;
 using ViperEngine;
 using ImmutableArray = Autodesk.Sequences.ImmutableArray;
 using Autodesk.Sequences;
-using Autodesk.Viper.Geometry3D.Resources;
+using Autodesk.Geometry3D.Resources;
 
 namespace Autodesk.Geometry3D
 {

@@ -52,7 +52,7 @@ namespace Autodesk.Geometry3D
             SetupChannels(topologyChannel, cs.ToArray());
         }
 
-        public MeshData(IndirectChannel<Vector3> topology, int subObjectLevel, params BaseChannel[] channels) : this(subObjectLevel)
+        public MeshData(IndirectChannel<Vector3> topology, int subObjectLevel = 0, params BaseChannel[] channels) : this(subObjectLevel)
         {
             SetupChannels(topology, channels);
         }
@@ -60,7 +60,7 @@ namespace Autodesk.Geometry3D
         /// <summary>
         /// Creates a new MeshData object with vertex and index data and the specified sub-object level.
         /// </summary>
-        public MeshData(IArray<Vector3> vertices, IArray<int> indices, int subObjectLevel) : this(CreateIndirectChannel(TopologyChannelName, ChannelType.FaceVertex, vertices, indices), subObjectLevel)
+        public MeshData(IArray<Vector3> vertices, IArray<int> indices, int subObjectLevel = 0) : this(CreateIndirectChannel(TopologyChannelName, ChannelType.FaceVertex, vertices, indices), subObjectLevel)
         {
         }
 
@@ -553,7 +553,8 @@ namespace Autodesk.Geometry3D
             Vertex,
             Face,
             FaceVertex,
-            Custom
+            Custom,
+            Unknown
         }
 
         /// <summary>

@@ -2,7 +2,7 @@ using Autodesk.Geometry3D;
 using Autodesk.Sequences;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using Autodesk.Viper.Geometry3D.Resources;
+using Autodesk.Geometry3D.Resources;
 using ViperEngine;
 using ImmutableArray = Autodesk.Sequences.ImmutableArray;
 

@@ -1,6 +1,6 @@
 using System;
 using Autodesk.Geometry3D;
-using Autodesk.Viper.Geometry3D.Resources;
+using Autodesk.Geometry3D.Resources;
 using Microsoft.Xna.Framework;
 using ViperEngine;
 

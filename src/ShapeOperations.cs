@@ -3,21 +3,21 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 
-using Autodesk.Geometry2D;
+
 using Autodesk.Sequences;
 
 using static Autodesk.Sequences.ImmutableArray;
 
 namespace Autodesk.Geometry3D
 {
-    public class ShapeOperations
+    public static class ShapeOperations
     {
         /// <summary>
         /// Gives each segment the number of the connected piece it belongs to, in segment order. A
         /// piece ends when a segment's start differs from the previous segment's end, or when a
         /// segment ends where its piece began (a closed loop).
         /// </summary>
-        public static IArray<int> SubObjectSegments(Spline spline)
+        public static IArray<int> SubObjectSegments(this Spline spline)
         {
             var subobject = 0;
             var result = new List<int>();
@@ -52,24 +52,24 @@ namespace Autodesk.Geometry3D
             return result.ToIArray();
         }
 
-        public static IArray<Spline> SplineElements(Spline spline)
+        public static IArray<Spline> SplineElements(this Spline spline)
         {
             return spline.SplitIntoElements(SubObjectSegments(spline));
         }
 
-        public static IArray<IArray<Vector3>> PointPairs(Spline spline)
+        public static IArray<IArray<Vector3>> PointPairs(this Spline spline)
         {
             return SampleSegments(spline).Sliding_Window(2);
         }
 
-        public static float Length(Spline spline)
+        public static float Length(this Spline spline)
         {
             // Measures each connected piece on its own, so no distance is added across a gap
             // between pieces.
             return spline.IsEmpty ? 0.0f : spline.SplitIntoElements(SubObjectSegments(spline)).Select(s => PointPairs(s).Select(pp => Vector3.Distance(pp[0], pp[1])).Sum()).Sum();
         }
 
-        public static IArray<Vector3> SampleSegments(Spline spline)
+        public static IArray<Vector3> SampleSegments(this Spline spline)
         {
             var verts = new List<Vector3>();
             if (spline.IsEmpty) return verts.ToIArray();
@@ -99,7 +99,7 @@ namespace Autodesk.Geometry3D
         /// Linear segments give [knotA, knotB]. Every other type gives [knotA, controlA, controlB,
         /// knotB], with the controls stored as offsets from their knots.
         /// </summary>
-        public static IArray<IArray<Vector3>> KnotsAndControls(Spline spline)
+        public static IArray<IArray<Vector3>> KnotsAndControls(this Spline spline)
         {
             var knotsAndControls = new List<IArray<Vector3>>();
             if (spline.IsEmpty) return knotsAndControls.ToIArray();
@@ -135,14 +135,14 @@ namespace Autodesk.Geometry3D
             .ToIArray();
         }
 
-        public static Spline Offset_Spline(Spline spline, Vector3 vector)
+        public static Spline Offset_Spline(this Spline spline, Vector3 vector)
         {
             // Only vertices move. Tangents are relative directions, so a pure offset leaves them
             // unchanged.
             return new Spline(spline.VerticesBuffer.Select(v => v + vector), spline.SegmentVertexIndices, spline.TangentsBuffer, spline.SegmentTangentIndices, spline.SegmentTypes);
         }
 
-        public static Spline Transform_Spline(Spline spline, Matrix matrix)
+        public static Spline Transform_Spline(this Spline spline, Matrix matrix)
         {
             var verts = spline.VerticesBuffer;
             var verts_indices = spline.SegmentVertexIndices;
@@ -170,7 +170,7 @@ namespace Autodesk.Geometry3D
             return new Spline(newVerts, verts_indices, newTangents, tangents_indices, types);
         }
 
-        public static IArray<Vector3> Points_on_Spline(Spline spline, IArray<float> samples, bool loop)
+        public static IArray<Vector3> Points_on_Spline(this Spline spline, IArray<float> samples, bool loop)
         {
             var points = new List<Vector3>().ToIArray();
             if (spline.IsEmpty || samples.Count == 0) return points;
@@ -180,7 +180,7 @@ namespace Autodesk.Geometry3D
             return s_samples.ParallelSelect(pointFunc);
         }
 
-        public static IArray<Tuple<Vector3, Vector3>> Points_and_Tangents_on_Spline(Spline spline, IArray<float> samples, bool loop, float stepSize, int forwardSteps, int backwardSteps)
+        public static IArray<Tuple<Vector3, Vector3>> Points_and_Tangents_on_Spline(this Spline spline, IArray<float> samples, bool loop, float stepSize, int forwardSteps, int backwardSteps)
         {
             var result = new List<Tuple<Vector3, Vector3>>().ToIArray();
             if (spline.IsEmpty || samples.Count == 0) return result;
@@ -218,7 +218,7 @@ namespace Autodesk.Geometry3D
             });
         }
 
-        public static IArray<Matrix> Transforms_on_Spline_with_Guide(Spline baseSpline, Spline guideSpline, IArray<float> samples, bool loop, float stepSize, int forwardSteps, int backwardSteps)
+        public static IArray<Matrix> Transforms_on_Spline_with_Guide(this Spline baseSpline, Spline guideSpline, IArray<float> samples, bool loop, float stepSize, int forwardSteps, int backwardSteps)
         {
             var result = new List<Matrix>().ToIArray();
             if (baseSpline.IsEmpty || guideSpline.IsEmpty || samples.Count == 0) return result;
@@ -248,7 +248,7 @@ namespace Autodesk.Geometry3D
             });
         }
 
-        public static IArray<Matrix> Transforms_on_Spline(Spline spline, IArray<float> samples, bool loop, float stepSize, int forwardSteps, int backwardSteps, Vector3 up)
+        public static IArray<Matrix> Transforms_on_Spline(this Spline spline, IArray<float> samples, bool loop, float stepSize, int forwardSteps, int backwardSteps, Vector3 up)
         {
             var result = new List<Matrix>().ToIArray();
             if (spline.IsEmpty || samples.Count == 0) return result;

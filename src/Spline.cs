@@ -363,4 +363,12 @@ namespace Autodesk.Geometry3D {
         /// </summary>
         public static readonly List<float> BEZIER_SAMPLES_PER_SEGMENT = Enumerable.Range(0, SAMPLES_PER_SEGMENT).Select(x => (float)x / (float)(SAMPLES_PER_SEGMENT - 1)).ToList();
 	}
+
+	/// <summary>
+	/// The kind of a spline segment, as stored in the segment types channel.
+	/// </summary>
+	public enum SplineSegmentType {
+		Linear = 0,
+		Bezier = 1,
+	}
 }

@@ -3,7 +3,7 @@ using Autodesk.Geometry3D;
 using ViperEngine;
 using ImmutableArray = Autodesk.Sequences.ImmutableArray;
 using Autodesk.Sequences;
-using Autodesk.Viper.Geometry3D.Resources;
+using Autodesk.Geometry3D.Resources;
 using Microsoft.Xna.Framework;
 using System.Linq;
 using System.Collections.Generic;
@@ -218,7 +218,7 @@ namespace Autodesk.Geometry3D
                 IArray<int> newIndices;
                 IArray<Vector3> newVertices;
 
-                var weldSuccess = Autodesk.Viper.Geometry3D.TriMeshWeldData.WeldMesh(threshold, mesh, out newIndices, out newVertices);
+                var weldSuccess = Autodesk.Geometry3D.TriMeshWeldData.WeldMesh(threshold, mesh, out newIndices, out newVertices);
                 // If welding fails or produces no output, an empty TriMesh is returned instead of
                 // the input mesh.
                 return (weldSuccess && newIndices != null && newVertices != null)

@@ -41,7 +41,7 @@ namespace Autodesk.Geometry3D
                 // without sampling.
                 if (Math.Abs(min - max) < 1e-6) return min;
                 float vt =
-                Autodesk.Viper.Geometry3D.Noise.Noise1(Autodesk.Viper.Geometry3D.Noise.GetNoiseSetup(), value);
+                Autodesk.Geometry3D.Noise.Noise1(Autodesk.Geometry3D.Noise.GetNoiseSetup(), value);
 
                 // The bounds are put in order, so a reversed min and max still work.
                 var lowVal = Math.Min(min, max);
@@ -84,7 +84,7 @@ namespace Autodesk.Geometry3D
                 // Same collapse, ordering, mapping and fallback steps as Noise1, but sampled in
                 // 3D.
                 if (Math.Abs(min - max) < 1e-6) return min;
-                float vt = Autodesk.Viper.Geometry3D.Noise.Noise3(Autodesk.Viper.Geometry3D.Noise.GetNoiseSetup(), point);
+                float vt = Autodesk.Geometry3D.Noise.Noise3(Autodesk.Geometry3D.Noise.GetNoiseSetup(), point);
 
                 var lowVal = Math.Min(min, max);
                 var highVal = Math.Max(min, max);
@@ -133,14 +133,14 @@ namespace Autodesk.Geometry3D
                 "- octaves: a value between 1 and 25 which represents the number of noise layers in the sampled space.Higher octave values represent finer noise grain.")]
             public static IArray<float> Fractional_Brownian_Motion(IArray<Vector3> points, float H, float lacunarity, int octaves)
             {
-                var setupData = new Autodesk.Viper.Geometry3D.Noise.fBm1Setup();
+                var setupData = new Autodesk.Geometry3D.Noise.fBm1Setup();
                 // Octaves are clamped to [1,50], which is wider than the 1 to 25 range in the
                 // description.
                 double octavesDouble = MathHelper.Clamp(octaves, 1, 50);
                 // The setup depends only on H, lacunarity and octaves, so it is built once and
                 // reused for every point.
                 setupData.Setup((double)H, lacunarity, octavesDouble);
-                return ImmutableArray.Select<Vector3, float>(points, p => (float)Autodesk.Viper.Geometry3D.Noise.fBm1(setupData, p, lacunarity, octavesDouble));
+                return ImmutableArray.Select<Vector3, float>(points, p => (float)Autodesk.Geometry3D.Noise.fBm1(setupData, p, lacunarity, octavesDouble));
             }
 
             /// <summary>
@@ -167,7 +167,7 @@ namespace Autodesk.Geometry3D
                 // of those values.
                 int resultStackSize = 2;
                 var results = new List<float>(resultStackSize);
-                Viper.Geometry3D.Noise.FractalCellFunction(Viper.Geometry3D.Noise.GetNoiseSetup(), Viper.Geometry3D.Noise.GetCellSetup(), point, iterations, lacunarity, resultStackSize, 0f, results);
+                Autodesk.Geometry3D.Noise.FractalCellFunction(Autodesk.Geometry3D.Noise.GetNoiseSetup(), Autodesk.Geometry3D.Noise.GetCellSetup(), point, iterations, lacunarity, resultStackSize, 0f, results);
                 return results.Sum() / resultStackSize;
             }
 
@@ -195,7 +195,7 @@ namespace Autodesk.Geometry3D
                     clampedVal.X = frequency * point.X;
                     clampedVal.Y = frequency * point.Y;
                     clampedVal.Z = frequency * point.Z;
-                    ret += Math.Abs(Autodesk.Viper.Geometry3D.Noise.Noise3(Autodesk.Viper.Geometry3D.Noise.GetNoiseSetup(), clampedVal)) / frequency;
+                    ret += Math.Abs(Autodesk.Geometry3D.Noise.Noise3(Autodesk.Geometry3D.Noise.GetNoiseSetup(), clampedVal)) / frequency;
                 }
 
                 return ret;

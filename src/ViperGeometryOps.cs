@@ -4,7 +4,7 @@ using Autodesk.Geometry3D;
 using Microsoft.Xna.Framework;
 using ViperEngine;
 using System.Collections.Generic;
-using Autodesk.Viper.Geometry3D.Resources;
+using Autodesk.Geometry3D.Resources;
 using ImmutableArray = Autodesk.Sequences.ImmutableArray;
 using Autodesk.Sequences;
 
@@ -170,7 +170,7 @@ namespace Autodesk.Geometry3D
             [Description("Returns the length of the spline, or 0 if the spline is empty.")]
             public static float Spline_Length(Spline spline)
             {
-                return spline.Length();
+                return spline.Length;
             }
 
             [Description("Returns an array containing sub-arrays of vectors describing each segment of the spline. If a sub-array has a count of 2, it is a linear segment. If it has count of 4, it is a bezier segment.\r\n"

@@ -4,7 +4,7 @@ using Autodesk.Sequences;
 using Microsoft.Xna.Framework;
 using NUnit.Framework;
 
-using static Autodesk.Geometry3D.Tests.Utilities;
+using static Autodesk.Geometry3D.Utilities;
 
 namespace Autodesk.Geometry3D.Tests
 {
@@ -54,12 +54,11 @@ namespace Autodesk.Geometry3D.Tests
         /// construction must throw.
         /// </summary>
         [Test]
-        [ExpectedException]
         public void TestMeshFailure2()
         {
             var array1 = new Vector3[0];
             var array2 = new int[2];
-            new TriMesh(ImmutableArray.ToIArray(array1), ImmutableArray.ToIArray(array2));
+            Assert.Catch(() => new TriMesh(ImmutableArray.ToIArray(array1), ImmutableArray.ToIArray(array2)));
         }
 
         [Test]

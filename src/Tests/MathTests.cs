@@ -3,10 +3,10 @@ using System.Linq;
 using NUnit.Framework;
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;
-using ViperGeometryOps;
+using static Autodesk.Geometry3D.ViperGeometryOps;
 using Autodesk.Sequences;
 using Autodesk.Geometry3D.Util;
-using Autodesk.Viper.Geometry3D;
+using Autodesk.Geometry3D;
 using Random = Autodesk.Geometry3D.Util.Random;
 
 namespace Autodesk.Geometry3D.Tests

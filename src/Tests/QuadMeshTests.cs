@@ -6,7 +6,7 @@ using Autodesk.Sequences;
 using Microsoft.Xna.Framework;
 using NUnit.Framework;
 
-using static Autodesk.Geometry3D.Tests.Utilities;
+using static Autodesk.Geometry3D.Utilities;
 
 namespace Autodesk.Geometry3D.Tests
 {

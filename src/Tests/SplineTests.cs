@@ -54,7 +54,7 @@ namespace Autodesk.Geometry3D.Tests
             Assert.AreEqual(spline.SegmentCount, segTypes.Count);
             foreach (int segType in segTypes.ToList())
             {
-                Assert.AreEqual( (int)SegmentType.ARC , segType );
+                Assert.AreEqual( (int)SplineSegmentType.Bezier , segType );
             }
 
             IArray<int> mats = spline.MaterialIDs;
@@ -93,7 +93,7 @@ namespace Autodesk.Geometry3D.Tests
             Assert.AreEqual(spline2.SegmentCount, segTypes2.Count);
             foreach (int segType in segTypes2.ToList())
             {
-                Assert.AreEqual( (int)SegmentType.ARC , segType );
+                Assert.AreEqual( (int)SplineSegmentType.Bezier , segType );
             }
 
             IArray<int> mats2 = spline2.MaterialIDs;
@@ -122,7 +122,7 @@ namespace Autodesk.Geometry3D.Tests
                 3, 3,   2, 2,   1, 1,   0, 0
             );
             IArray<int> segmentTypes3 = ImmutableArray.Create(
-                (int)SegmentType.ARC, (int)SegmentType.ARC, (int)SegmentType.ARC, (int)SegmentType.ARC
+                (int)SplineSegmentType.Bezier, (int)SplineSegmentType.Bezier, (int)SplineSegmentType.Bezier, (int)SplineSegmentType.Bezier
             );
 
             Spline spline3 = new Spline(verts3, vertexIndices3, ctrls3, tangentIndices3, segmentTypes3);
@@ -191,7 +191,7 @@ namespace Autodesk.Geometry3D.Tests
                 3, 3,   2, 2,   1, 1,   0, 0
             );
             IArray<int> _segTyps = ImmutableArray.Create(
-                (int)SegmentType.ARC, (int)SegmentType.ARC, (int)SegmentType.ARC, (int)SegmentType.ARC
+                (int)SplineSegmentType.Bezier, (int)SplineSegmentType.Bezier, (int)SplineSegmentType.Bezier, (int)SplineSegmentType.Bezier
             );
 
 
@@ -302,7 +302,7 @@ namespace Autodesk.Geometry3D.Tests
             // Only four segment types are given for eight segments here; the split is expected to
             // find two elements regardless.
             IArray<int> twoLoopSegTypes = ImmutableArray.Create(
-                (int)SegmentType.ARC, (int)SegmentType.ARC, (int)SegmentType.ARC, (int)SegmentType.ARC
+                (int)SplineSegmentType.Bezier, (int)SplineSegmentType.Bezier, (int)SplineSegmentType.Bezier, (int)SplineSegmentType.Bezier
             );
 
             Spline twoLoopSpline = new Spline(twoLoopVerts, twoLoopVertIndices, twoLoopTangents, twoLoopTangIndices, twoLoopSegTypes);
@@ -457,7 +457,7 @@ namespace Autodesk.Geometry3D.Tests
             Assert.That(isEmpty
                 ? (segTypes.Count == 0 && controlsAndKnots.Count == 0)
                 : segTypes.Select( (segmentType, i) => 
-                      (((SegmentType)segmentType).Equals(SegmentType.LINE) ? 2 : 4) == controlsAndKnots[i].Count
+                      (((SplineSegmentType)segmentType).Equals(SplineSegmentType.Linear) ? 2 : 4) == controlsAndKnots[i].Count
                 ).All(),
                 $"Spline_Knots_and_Controls - subarray counts do not match the segment types."
             );
