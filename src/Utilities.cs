@@ -448,6 +448,7 @@ namespace Autodesk.Geometry3D
                 
                 if (rayModified.IsValidHit)
                 {
+                    rayModified.UpdateData();
                     intersections.Add(rayModified);
                 }
                 else
