@@ -80,13 +80,13 @@ namespace Autodesk.Geometry3D
             return (Vector3.Normalize(v1).Equals(Vector3.Normalize(v2)));
         }
 
-        public static readonly float TOLERANCE = float.NegativeInfinity;
+        public static readonly float TOLERANCE = 0.00001f;
         public static readonly float VECTOR_LENGTH_TOLERANCE = 0.00001f;
 
 
         /// <summary>
         /// With loop set, values keep their fractional part: 2.25 becomes 0.25, -0.25 becomes 0.75,
-        /// 2.0 becomes 0, and exactly 1 stays 1. Without loop, values are clamped to [0,1].
+        /// 2.0 becomes 1, and exactly 1 stays 1. Without loop, values are clamped to [0,1].
         /// </summary>
         public static float Loop_Float(float value, bool loop)
         {

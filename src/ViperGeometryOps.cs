@@ -19,10 +19,10 @@ namespace Autodesk.Geometry3D
         public class SplineShapeOps
         {
             /// <summary>
-            /// Set to negative infinity, so every length passes the &gt;= TOLERANCE test and no
-            /// absolute value is &lt; TOLERANCE. Both fallback branches that use it never run.
+            /// Guide vectors shorter than this fall back to the Z axis, and wrapped values this
+            /// close to a whole number snap to 1 (above 1) or 0 (below 0).
             /// </summary>
-            private static float TOLERANCE = float.NegativeInfinity;
+            private static float TOLERANCE = 0.00001f;
             /// <summary>
             /// Sampled offsets shorter than this are dropped, so near-duplicate points do not give
             /// a zero-length direction when normalized.
@@ -298,8 +298,8 @@ namespace Autodesk.Geometry3D
                 {
                     if (value > 1)
                     {
-                        // Only values above 1 wrap, so 1.0 stays 1.0, but 2.0 drops to its
-                        // fractional part 0.
+                        // Only values above 1 wrap, so 1.0 stays 1.0; a whole number such as
+                        // 2.0 has fractional part 0 and becomes 1.
                         value = value - (float)Math.Floor(value);
                         if (Math.Abs(value) < TOLERANCE) value = 1.0f;
                     }

@@ -406,6 +406,22 @@ namespace Autodesk.Geometry3D.Tests
         }
 
         [Test]
+        public void TestSplineFallbacks()
+        {
+            var line = ViperGeometryOps.SplineShapeOps.CreateSplineFromKnots(ImmutableArray.Create(new Vector3(0, 0, 0), new Vector3(1, 0, 0)), false);
+
+            // A whole number above 1 wraps to the end, not the start.
+            Assert.AreEqual(1.0f, ViperGeometryOps.SplineShapeOps.Loop_Float(2.0f, true));
+            Assert.AreEqual(new Vector3(1, 0, 0), ViperGeometryOps.SplineShapeOps.Points_on_Spline(line, ImmutableArray.Create(2.0f), true)[0]);
+
+            // A guide point on its base point gives no direction, so Z is the Z axis.
+            var m = ViperGeometryOps.SplineShapeOps.Transforms_on_Spline_with_Guide(line, line, ImmutableArray.Create(0.5f), false, 0.01f, 1, 1)[0];
+            var expected = new Matrix(0, -1, 0, 0, 1, 0, 0, 0, 0, 0, 1, 0, 0.5f, 0, 0, 1);
+            for (int i = 0; i < 16; i++)
+                Assert.AreEqual(expected[i], m[i], FLOAT_TOLERANCE);
+        }
+
+        [Test]
         public void TestSplines()
         {
             Assert.That(ValidateSpline(new Spline(), true), "Empty spline validation failed.");
