@@ -47,10 +47,9 @@ namespace Autodesk.Geometry3D
                 var lowVal = Math.Min(min, max);
                 var highVal = Math.Max(min, max);
 
-                // Rescale maps [-1,1] to [0,1], but the clamp allows [-1,1]. A negative raw noise
-                // value therefore lerps below lowVal. For example, a rescale of -0.5 over [0,10]
-                // gives -5.
-                var v = ViperGeometryOps.MathOps.ClampFloat(ViperGeometryOps.MathOps.Rescale_Float(vt, -1.0f, 1.0f), -1, 1);
+                // Rescale maps [-1,1] to [0,1], and the clamp keeps a raw value beyond [-1,1]
+                // inside [0,1], so the lerp stays between lowVal and highVal.
+                var v = ViperGeometryOps.MathOps.ClampFloat(ViperGeometryOps.MathOps.Rescale_Float(vt, -1.0f, 1.0f), 0, 1);
                 var result = ViperGeometryOps.MathOps.FloatLerp(lowVal, highVal, v);
                 // Results near zero or infinite fall back to a bound: highVal when the range is
                 // wholly negative, otherwise lowVal.
@@ -89,9 +88,8 @@ namespace Autodesk.Geometry3D
                 var lowVal = Math.Min(min, max);
                 var highVal = Math.Max(min, max);
 
-                // This allows the same below-lowVal overshoot as Noise1, since the clamp spans
-                // [-1,1].
-                var v = ViperGeometryOps.MathOps.ClampFloat(ViperGeometryOps.MathOps.Rescale_Float(vt, -1.0f, 1.0f), -1, 1);
+                // The same clamp to [0,1] as Noise1 keeps the result between the bounds.
+                var v = ViperGeometryOps.MathOps.ClampFloat(ViperGeometryOps.MathOps.Rescale_Float(vt, -1.0f, 1.0f), 0, 1);
                 var result = ViperGeometryOps.MathOps.FloatLerp(lowVal, highVal, v);
                 // The same fallback to a bound as Noise1 for results near zero or infinite.
                 if (Math.Abs(result) < 1e-6 || float.IsPositiveInfinity(result) || float.IsNegativeInfinity(result))

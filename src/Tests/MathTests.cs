@@ -336,6 +336,15 @@ namespace Autodesk.Geometry3D.Tests
         }
 
         [Test]
+        public static void TestNoiseBelowMinusOne()
+        {
+            // The raw noise at 176.442 is below -1, which must still give a value in [min, max].
+            Assert.Less(Noise.Noise1(Noise.GetNoiseSetup(), 176.442f), -1);
+            var r = NoiseOps.Noise1(176.442f, 0, 10);
+            Assert.That(r >= 0 && r <= 10, $"Noise1 gave {r}");
+        }
+
+        [Test]
         public static void TestCellAlgorithms()
         {
             {
