@@ -108,14 +108,14 @@ namespace Autodesk.Geometry3D
             }
 
             /// <summary>
-            /// Returns acos(W), which is half of the rotation angle for a unit quaternion; a W
-            /// outside [-1,1] produces NaN.
+            /// Returns 2 * acos(W), the rotation angle of a unit quaternion; a W outside [-1,1]
+            /// produces NaN.
             /// </summary>
             [Description("Returns the angle of the quaternion around the axis.")]
             public static float QuaternionAngle(Quaternion q)
             {
-                // Math.Acos returns values in [0, π].
-                return (float)Math.Acos(q.W);
+                // Math.Acos returns values in [0, π], so the angle is in [0, 2π].
+                return 2 * (float)Math.Acos(q.W);
             }
 
             [Description("Returns the X component of a quaternion (X, Y, Z, W)")]

@@ -166,6 +166,22 @@ namespace Autodesk.Geometry3D.Tests
         }
 
         [Test]
+        public static void TestVectorAndRotationOps()
+        {
+            // A quarter turn about Z stores W = cos(pi/4); the angle read back is the whole turn.
+            var q = QuaternionOps.QuaternionFromDirectionAngle(new Vector3(0, 0, 1), 1.5708f);
+            Assert.AreEqual(1.5708f, QuaternionOps.QuaternionAngle(q), 1e-4f);
+            Assert.LessOrEqual(Vector3.Distance(new Vector3(0, 1, 0), QuaternionOps.Rotate(new Vector3(1, 0, 0), q)), 1e-5f);
+            Assert.AreEqual(MathHelper.PiOver2, VectorOps.AngleOfVectors(new Vector3(2, 0, 0), new Vector3(0, 3, 0)), 1e-5f);
+
+            // Short arrays are zero-padded, and component indices wrap around 0..2.
+            var v = VectorOps.Vector_from_Array(ImmutableArray.Create(5f));
+            Assert.AreEqual(new Vector3(5, 0, 0), v);
+            Assert.AreEqual(7f, VectorOps.Vector_Component(new Vector3(1, 4, 7), -1));
+            Assert.AreEqual(new Vector3(9, 0, 0), VectorOps.Vector_Set_Component(v, 3, 9));
+        }
+
+        [Test]
         public static void TestArray_of_Random_Ops()
         {
 
