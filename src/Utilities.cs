@@ -758,8 +758,9 @@ namespace Autodesk.Geometry3D
 
             for (int i = 0; i < points.Count; i++)
             {
-                // The previous point, wrapping to the last for i == 0.
-                var anchorPt = points[i == 0 ? points.Count - 1 : i - 1];
+                // The next point, wrapping to the first for the last point, so entry i describes
+                // the edge leaving P(i).
+                var anchorPt = points[(i + 1) % points.Count];
                 var originalControlPt = points[i];
                 sharedPoints[i] = (anchorPt + originalControlPt) / 2;
 
@@ -798,9 +799,9 @@ namespace Autodesk.Geometry3D
                 intersections[i] = intersections[i] + (points[i] - centralPoints[i]);
 
 
-            // The layout is anchor, control, control per segment, plus a closing anchor, so 3 *
-            // Count + 1 entries.
-            var segmentPts = new Vector3[points.Count * 3 + 1];
+            // The layout is anchor, control, control for each of the Count - 1 segments, plus the
+            // last anchor, so 3 * (Count - 1) + 1 entries.
+            var segmentPts = new Vector3[(points.Count - 1) * 3 + 1];
             for (int i = 0; i < points.Count - 1; i++)
             {
                 segmentPts[i * 3] = points[i];

@@ -406,6 +406,36 @@ namespace Autodesk.Geometry3D.Tests
         }
 
         [Test]
+        public void TestBezierSegmentsFromAnchors()
+        {
+            var three = ImmutableArray.Create(new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(2, 1, 0));
+            var threeSegments = ViperGeometryOps.BezierOps.BezierSegmentsFromAnchors(three);
+            Assert.AreEqual(7, threeSegments.Count);
+            for (int i = 0; i < 3; i++)
+                Assert.AreEqual(three[i], threeSegments[i * 3]);
+
+            var square = ImmutableArray.Create(new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 1, 0), new Vector3(0, 1, 0));
+            var segments = ViperGeometryOps.BezierOps.BezierSegmentsFromAnchors(square);
+            Assert.AreEqual(10, segments.Count);
+            // P0 leaves towards P1, along the line from P3 to P1.
+            Assert.Less(Vector3.Distance(new Vector3(0.25f, -0.25f, 0), segments[1]), FLOAT_TOLERANCE);
+            for (int i = 1; i < 3; i++)
+            {
+                // The incoming and outgoing handles of a corner lie on the line through it that
+                // is parallel to the line joining its neighbours, on either side of it.
+                var anchor = segments[i * 3];
+                var across = square[i + 1] - square[i - 1];
+                Assert.AreEqual(square[i], anchor);
+                Assert.Less(Vector3.Cross(segments[i * 3 - 1] - anchor, across).Length(), FLOAT_TOLERANCE);
+                Assert.Less(Vector3.Cross(segments[i * 3 + 1] - anchor, across).Length(), FLOAT_TOLERANCE);
+                Assert.Less(Vector3.Dot(segments[i * 3 - 1] - anchor, across), 0);
+                Assert.Greater(Vector3.Dot(segments[i * 3 + 1] - anchor, across), 0);
+            }
+            Assert.AreEqual(square[1], ViperGeometryOps.BezierOps.BezierInterpolate(0, segments[3], segments[4], segments[5], segments[6]));
+            Assert.AreEqual(square[2], ViperGeometryOps.BezierOps.BezierInterpolate(1, segments[3], segments[4], segments[5], segments[6]));
+        }
+
+        [Test]
         public void TestSplineFallbacks()
         {
             var line = ViperGeometryOps.SplineShapeOps.CreateSplineFromKnots(ImmutableArray.Create(new Vector3(0, 0, 0), new Vector3(1, 0, 0)), false);
