@@ -202,8 +202,9 @@ namespace Autodesk.Geometry3D
 
         public static Vector3? LineIntersectsPlane(Line line, ref Plane plane)
         {
-            // The direction is B - A, left unnormalized.
-            Ray ray = new Ray(line.A, line.B - line.A);
+            // The direction is normalized, so the hit is a distance in world units along the
+            // line, comparable with its length and what Project expects.
+            Ray ray = new Ray(line.A, Vector3.Normalize(line.B - line.A));
 
             var hit = PlaneIntersectRay(ref plane, ref ray);
 
