@@ -36,10 +36,7 @@ namespace Autodesk.Geometry3D
                 return frustum.Left;
             }
 
-            /// <summary>
-            /// Returns the near plane, whatever the description text says.
-            /// </summary>
-            [Description("Returns the left bounding plane of a frustum.")]
+            [Description("Returns the near bounding plane of a frustum.")]
             public static Plane FrustumNearPlane(BoundingFrustum frustum)
             {
                 return frustum.Near;

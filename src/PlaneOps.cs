@@ -22,7 +22,7 @@ namespace Autodesk.Geometry3D
                 Vector3 normalized = Vector3.Normalize(ray.Direction);
 
                 // Casts back along the normal to the plane through the origin; the hit distance
-                // becomes D.
+                // is the plane's distance from the origin.
                 float? intersects = new Ray(ray.Position, normalized * -1.0f).Intersects(new Plane(normalized, 0.0f));
                 // The cast only hits when the origin lies on the far side, so a miss retries with
                 // the normal flipped.
@@ -37,8 +37,8 @@ namespace Autodesk.Geometry3D
                         throw new ViperInvalidArgumentException(string.Format(Resource.UnableToConstructPlane, ray));
                 }
 
-                // Returns the plane with normal n and D equal to the hit distance.
-                return new Plane(normalized, (float)intersects.Value);
+                // MonoGame reads a plane as n.p + D = 0, so D is minus that distance.
+                return new Plane(normalized, -(float)intersects.Value);
             }
 
             [Description("Creates a plane based on a position and direction (as the plane's normal).")]
@@ -89,13 +89,14 @@ namespace Autodesk.Geometry3D
             [Description("Returns true if the plane does not intersect the box and the box is in the negative half-space of the plane.")]
             public static bool PlaneInFrontOfBox(Plane plane, BoundingBox box) 
             {
-                return plane.Intersects(box) == PlaneIntersectionType.Front;
+                // MonoGame's Back is a box wholly on the negative side of the plane.
+                return plane.Intersects(box) == PlaneIntersectionType.Back;
             }
 
             [Description("Returns true if the plane does not intersect the box and the box is in the positive half-space of the plane.")]
             public static bool PlaneBehindBox(Plane plane, BoundingBox box) 
             {
-                return plane.Intersects(box) == PlaneIntersectionType.Back;
+                return plane.Intersects(box) == PlaneIntersectionType.Front;
             }
 
             [Description("Returns true if the plane intersects the sphere.")]
@@ -107,13 +108,13 @@ namespace Autodesk.Geometry3D
             [Description("Returns true if the plane does not intersect the sphere and the sphere is in the negative half-space of the plane.")]
             public static bool PlaneInFrontOfSphere(Plane plane, BoundingSphere sphere) 
             {
-                return plane.Intersects(sphere) == PlaneIntersectionType.Front;
+                return plane.Intersects(sphere) == PlaneIntersectionType.Back;
             }
 
             [Description("Returns true if the plane does not intersect the sphere and the sphere is in the positive half-space of the plane.")]
             public static bool PlaneBehindSphere(Plane plane, BoundingSphere sphere) 
             {
-                return plane.Intersects(sphere) == PlaneIntersectionType.Back;
+                return plane.Intersects(sphere) == PlaneIntersectionType.Front;
             }
 
             [Description("Given a plane and a point, returns the closest point on the plane.")]

@@ -82,13 +82,14 @@ namespace Autodesk.Geometry3D
         }
 
         /// <summary>
-        /// Signed distance of each vertex from the plane, computed as dot(v, n) - D. With n =
-        /// (0,0,1) and D = 2, the vertex (0,0,5) gives 3, which is the positive side. The normal
-        /// must already be normalized for this to be a true distance.
+        /// Signed distance of each vertex from the plane, computed as dot(v, n) + D, as MonoGame
+        /// reads a plane (n.p + D = 0). With n = (0,0,1) and D = -2, the plane z = 2, the vertex
+        /// (0,0,5) gives 3, which is the positive side. The normal must already be normalized for
+        /// this to be a true distance.
         /// </summary>
         private IArray<float> CalculateVerticesToPlaneDistances(TriMesh mesh)
         {
-            return mesh.Vertices.Select(x => Vector3.Dot(x, this.plane.Normal) - this.plane.D);
+            return mesh.Vertices.Select(x => Vector3.Dot(x, this.plane.Normal) + this.plane.D);
         }
 
         /// <summary>

@@ -176,7 +176,7 @@ namespace Autodesk.Geometry3D
 
         public static float DistanceFromPointToPlane(ref Plane plane, ref Vector3 point)
         {
-            return Vector3.Dot(Vector3.Normalize(plane.Normal), point) - plane.D;
+            return Vector3.Dot(Vector3.Normalize(plane.Normal), point) + plane.D;
         }
 
         #region
