@@ -22,6 +22,8 @@ namespace Autodesk.Geometry3D
             {
                 Root.AddItem(f);
             }
+
+            Root.Split();
         }
 
         /// <summary>

@@ -129,6 +129,9 @@ namespace Autodesk.Geometry3D
                 // Center is the mean of the points, not the box centre.
                 Center = sum / Indices.Count;
             }
+
+            // The octree widens the box to cover each item whole, such as a face's triangle.
+            Box = Indices.Aggregate(Box, Octree.UpdateBox);
         }
 
         public void AddItem(int x)
