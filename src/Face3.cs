@@ -193,8 +193,9 @@ namespace Autodesk.Geometry3D
 
 
             // The distance is t in Position + t·Direction, measured in multiples of Direction's
-            // length.
-            distance = new float?(num5 * a);
+            // length. A negative t lies behind the ray's position, which is no hit.
+            if (num5 * a >= 0f)
+                distance = new float?(num5 * a);
         }
 
         /// <summary>
