@@ -55,5 +55,66 @@ namespace Autodesk.Geometry3D.Tests
             halves = AssertSlice(TriMeshOps.CreateBox(2, 2, 4), near);
             Assert.AreEqual(-1, halves[0].Vertices.ToEnumerable().Min(v => v.Z), 1e-5f);
         }
+
+        [Test]
+        public void TestMeshEditing()
+        {
+            // Two triangles that share no vertex.
+            var two = TriMeshOps.CreateMesh(
+                ImmutableArray.Create(new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 1, 0), new Vector3(5, 0, 0), new Vector3(6, 0, 0), new Vector3(5, 1, 0)),
+                ImmutableArray.Create(0, 1, 2, 3, 4, 5));
+
+            var moved = TriMeshOps.Offset_Mesh(two, new Vector3(0, 0, 2));
+            Assert.AreEqual(new Vector3(5, 1, 2), moved.Vertices[5]);
+            CollectionAssert.AreEqual(two.Indices.ToArray(), moved.Indices.ToArray());
+            var turned = TriMeshOps.Transform_Mesh(two, Matrix.CreateRotationZ(MathHelper.PiOver2));
+            Assert.Less(Vector3.Distance(new Vector3(0, 1, 0), turned.Vertices[1]), 1e-5f);
+            var error = Assert.Throws<Exception>(() => TriMeshOps.SetMeshVertices(two, ImmutableArray.Create(Vector3.Zero)));
+            StringAssert.Contains("6", error.Message);
+            StringAssert.DoesNotContain("{", error.Message);
+
+            CollectionAssert.AreEqual(new[] { 0, 1 }, TriMeshOps.FaceToElementsMapping(two).ToArray());
+            var elements = TriMeshOps.MeshElements(two);
+            Assert.AreEqual(2, elements.Count);
+            CollectionAssert.AreEqual(new[] { new Vector3(5, 0, 0), new Vector3(6, 0, 0), new Vector3(5, 1, 0) }, elements[1].Vertices.ToArray());
+            CollectionAssert.AreEqual(new[] { 0, 1, 2 }, elements[1].Indices.ToArray());
+            var joined = TriMeshOps.SplitMeshByFace(two, ImmutableArray.Create(7, 7));
+            Assert.AreEqual(1, joined.Count);
+            Assert.AreEqual(2, joined[0].NumFaces);
+            Assert.Throws<IndexOutOfRangeException>(() => TriMeshOps.SplitMeshByFace(two, ImmutableArray.Create(0)));
+
+            var kept = TriMeshOps.FilterVertices(two, i => i >= 3);
+            CollectionAssert.AreEqual(elements[1].Vertices.ToArray(), kept.Vertices.ToArray());
+            Assert.AreEqual(0, kept.NumFaces);
+
+            // Faces 1, 1 and 0 of the old mesh, in that order.
+            var remapped = TriMeshOps.RemapFaces(two, ImmutableArray.Create(1, 1, 0));
+            Assert.AreEqual(3, remapped.NumFaces);
+            Assert.AreEqual(two.GetFace(1).Points.ToArray(), remapped.GetFace(0).Points.ToArray());
+            Assert.AreEqual(two.GetFace(0).Points.ToArray(), remapped.GetFace(2).Points.ToArray());
+
+            // Each corner of the box gets the mean of its three side normals.
+            var box = TriMeshOps.CreateBox(2, 2, 2);
+            var normals = TriMeshOps.VertexNormals(box);
+            for (int i = 0; i < box.NumVertices; i++)
+                Assert.Less(Vector3.Distance(box.Vertices[i] / (float)Math.Sqrt(3), normals[i]), 1e-5f);
+        }
+
+        [Test]
+        public void TestRandomTransformsOnMesh()
+        {
+            var box = TriMeshOps.CreateBox(2, 2, 2);
+            var samples = TriMeshOps.Random_Transforms_on_Mesh(7, 200, box, 0.3f).ToArray();
+            CollectionAssert.AreEqual(samples, TriMeshOps.Random_Transforms_on_Mesh(7, 200, box, 0.3f).ToArray());
+            Assert.Greater(samples.Length, 10);
+            foreach (var m in samples)
+            {
+                // On a side of the box, with Z along that side's outward normal.
+                var p = m.Translation;
+                Assert.AreEqual(1, Math.Max(Math.Abs(p.X), Math.Max(Math.Abs(p.Y), Math.Abs(p.Z))), 1e-5f);
+                Assert.AreEqual(1, Vector3.Dot(MatrixOps.MatrixRow(3, m), p), 1e-5f);
+                Assert.IsTrue(samples.All(o => o == m || Vector3.Distance(o.Translation, p) > 0.6f));
+            }
+        }
     }
 }
