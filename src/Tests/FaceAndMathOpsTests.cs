@@ -2,17 +2,13 @@ using System;
 using Microsoft.Xna.Framework;
 using NUnit.Framework;
 using static Autodesk.Geometry3D.ViperGeometryOps;
+using static Autodesk.Geometry3D.Tests.Asserts;
 
 namespace Autodesk.Geometry3D.Tests
 {
     [TestFixture]
     public class FaceAndMathOpsTests
     {
-        private static void AssertNear(Vector3 expected, Vector3 actual)
-        {
-            Assert.Less(Vector3.Distance(expected, actual), 1e-5f, $"expected {expected}, got {actual}");
-        }
-
         [Test]
         public void TestMathOps()
         {

@@ -3,6 +3,7 @@ using Autodesk.Sequences;
 using Microsoft.Xna.Framework;
 using NUnit.Framework;
 using static Autodesk.Geometry3D.ViperGeometryOps;
+using static Autodesk.Geometry3D.Tests.Asserts;
 
 namespace Autodesk.Geometry3D.Tests
 {
@@ -13,11 +14,6 @@ namespace Autodesk.Geometry3D.Tests
         // units away, in the -Z quad's first triangle (-1,-1,-1), (-1,1,-1), (1,1,-1).
         private static readonly Ray Through = new Ray(new Vector3(0.25f, 0.5f, -5), new Vector3(0, 0, 2));
         private static readonly Ray Past = new Ray(new Vector3(5, 5, -5), new Vector3(0, 0, 1));
-
-        private static void AssertNear(Vector3 expected, Vector3 actual)
-        {
-            Assert.Less(Vector3.Distance(expected, actual), 1e-4f, $"expected {expected}, got {actual}");
-        }
 
         [TearDown]
         public void EndEmbree()
