@@ -78,7 +78,8 @@ namespace Autodesk.Geometry3D
             [Description("Returns true if the bounding box completely contains the bounding frustum.")]
             public static bool BoxContainsFrustum(BoundingBox box, BoundingFrustum frustum) 
             {
-                return box.Contains(frustum) == ContainmentType.Contains;
+                // All eight corners inside or on the box, as BoxContainsBox counts a shared face.
+                return Array.TrueForAll(frustum.GetCorners(), corner => box.Contains(corner) != ContainmentType.Disjoint);
             }
 
             [Description("Returns true if the bounding box completely contains the point.")]
@@ -105,7 +106,7 @@ namespace Autodesk.Geometry3D
             [Description("Returns true if the bounding box and bounding frustum are not disjoint.")]
             public static bool BoxContainsOrIntersectsFrustum(BoundingBox box, BoundingFrustum frustum) 
             {
-                return box.Contains(frustum) != ContainmentType.Disjoint;
+                return box.Intersects(frustum);
             }
 
             /// <summary>

@@ -116,7 +116,7 @@ namespace Autodesk.Geometry3D
             [Description("Returns true if the bounding sphere and bounding frustrum are not disjoint.")]
             public static bool SphereContainsOrIntersectsFrustum(BoundingSphere sphere, BoundingFrustum frustum) 
             {
-                return sphere.Contains(frustum) != ContainmentType.Disjoint;
+                return frustum.Intersects(sphere);
             }
 
             /// <summary>

@@ -24,13 +24,11 @@ namespace Autodesk.Geometry3D
                 // Casts back along the normal to the plane through the origin; the hit distance
                 // is the plane's distance from the origin.
                 float? intersects = new Ray(ray.Position, normalized * -1.0f).Intersects(new Plane(normalized, 0.0f));
-                // The cast only hits when the origin lies on the far side, so a miss retries with
-                // the normal flipped.
+                // The cast only hits when the origin lies on the far side, so a miss casts along
+                // the normal instead; the normal is kept and the distance is negative.
                 if (!intersects.HasValue)
                 {
-                    // try flipping things around
-                    normalized = normalized * -1;
-                    intersects = new Ray(ray.Position, normalized * -1.0f).Intersects(new Plane(normalized * -1.0f, 0.0f));
+                    intersects = -new Ray(ray.Position, normalized).Intersects(new Plane(normalized, 0.0f));
                     // When neither direction hits, for example a position on the origin plane, it
                     // throws instead of returning a plane.
                     if (!intersects.HasValue)

@@ -1,4 +1,5 @@
 using System;
+using Autodesk.Sequences;
 using Microsoft.Xna.Framework;
 using NUnit.Framework;
 using static Autodesk.Geometry3D.ViperGeometryOps;
@@ -19,7 +20,10 @@ namespace Autodesk.Geometry3D.Tests
             Assert.AreEqual(0, PlaneOps.PointPlaneDistance(plane, p), 1e-5f);
             AssertNear(p, PlaneOps.PlaneClosestPoint(plane, p));
             AssertNear(p, PlaneOps.PlaneClosestPoint(plane, p + new Vector3(1, 2, 3)) - new Vector3(1, 2, 0));
-            Assert.AreEqual(3, Math.Abs(PlaneOps.PointPlaneDistance(plane, p + new Vector3(1, 2, 3))), 1e-5f);
+            AssertNear(Vector3.UnitZ, PlaneOps.PlaneNormal(plane));
+            Assert.AreEqual(-z, PlaneOps.PlaneD(plane), 1e-5f);
+            Assert.AreEqual(3, PlaneOps.PointPlaneDistance(plane, p + new Vector3(1, 2, 3)), 1e-5f);
+            Assert.IsTrue(PlaneOps.PlaneInFrontOfBox(plane, BoundingBoxOps.Box(p - new Vector3(1, 1, 3), p - new Vector3(0, 0, 2))));
 
             var crossing = RayOps.RayIntersectsPlane(new Ray(Vector3.Zero, Vector3.Normalize(p)), plane);
             Assert.IsTrue(crossing.Item1);
@@ -50,6 +54,24 @@ namespace Autodesk.Geometry3D.Tests
             Assert.AreEqual(0, PlaneOps.DotCoordinate(near, new Vector3(0.5f, 0.5f, -1)), 1e-5f);
             Assert.IsTrue(FrustumOps.FrustumContainsPoint(frustum, new Vector3(0, 0, -5)));
             Assert.IsTrue(PlaneOps.PlaneInFrontOfBox(near, BoundingBoxOps.Box(new Vector3(-1, -1, -3), new Vector3(1, 1, -2))));
+        }
+
+        [Test]
+        public void TestVolumesAgainstFrustum()
+        {
+            // x and y in [-1,1], z in [-10,-1].
+            var ortho = MatrixOps.OrthographicMatrix(2, 2, 1, 10);
+            var frustum = FrustumOps.Frustum(ortho);
+            Assert.IsFalse(BoundingBoxOps.BoxContainsOrIntersectsFrustum(BoundingBoxOps.Box(new Vector3(50), new Vector3(60)), frustum));
+            Assert.IsTrue(BoundingBoxOps.BoxContainsOrIntersectsFrustum(BoundingBoxOps.Box(new Vector3(0, 0, -2), new Vector3(0.5f)), frustum));
+            Assert.IsFalse(BoundingSphereOps.SphereContainsOrIntersectsFrustum(BoundingSphereOps.Sphere(new Vector3(100, 0, 0), 1), frustum));
+            Assert.IsTrue(BoundingSphereOps.SphereContainsOrIntersectsFrustum(BoundingSphereOps.Sphere(new Vector3(0, 0, -5), 1), frustum));
+
+            // A turned frustum whose first corner lies outside the box of the other seven.
+            var turned = FrustumOps.Frustum(MatrixOps.MatrixFromYawPitchRoll(0.3f, 0.4f, 0.5f) * ortho);
+            var corners = FrustumOps.FrustumCorners(turned).ToArray();
+            Assert.IsFalse(BoundingBoxOps.BoxContainsFrustum(BoundingBox.CreateFromPoints(corners[1..]), turned));
+            Assert.IsTrue(BoundingBoxOps.BoxContainsFrustum(BoundingBox.CreateFromPoints(corners), turned));
         }
     }
 }
