@@ -39,6 +39,6 @@ var samples = ImmutableArray.Create(0f, 0.25f, 0.5f, 0.75f, 1f);
 var points = SplineShapeOps.Points_on_Spline(spline, samples, false);
 Console.WriteLine($"spline of length {SplineShapeOps.Spline_Length(spline)}: {string.Join(" ", points.ToEnumerable())}");
 
-// Noise scaled into [0, 10]; the raw noise at 176.442 lies just below -1, so it gives the bound 0.
+// Noise scaled into [0, 10]: raw 1D noise lies within [-1, 1], which maps onto the bounds.
 foreach (var x in new[] { 1.5f, 176.442f })
     Console.WriteLine($"noise at {x} between 0 and 10: {NoiseOps.Noise1(x, 0, 10)}");

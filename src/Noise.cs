@@ -75,19 +75,19 @@ namespace Autodesk.Geometry3D
                 for (i = 0; i < Noise.B; i++)
                 {
                     p[i] = i;
-                    // For a non-negative draw v this gives (v % 512 - 256) / 256, a value in [-1,
-                    // 1).
-                    g1[i] = (float)(Autodesk.Geometry3D.Util.Random.GetInt(kd++, seed) % (Noise.B + Noise.B) - Noise.B) / Noise.B;
+                    // The double modulo takes any draw v, negative too, to (v mod 512 - 256) / 256, a
+                    // value in [-1, 1), as in the shuffle of p below.
+                    g1[i] = (float)(((Autodesk.Geometry3D.Util.Random.GetInt(kd++, seed) % (Noise.B + Noise.B)) + Noise.B + Noise.B) % (Noise.B + Noise.B) - Noise.B) / Noise.B;
                     for (j = 0; j < 2; j++)
                     {
                         int v = Autodesk.Geometry3D.Util.Random.GetInt(kd++, seed);
-                        g2[i, j] = (float)((v % (Noise.B + Noise.B)) - Noise.B) / Noise.B;
+                        g2[i, j] = (float)(((v % (Noise.B + Noise.B)) + Noise.B + Noise.B) % (Noise.B + Noise.B) - Noise.B) / Noise.B;
                     }
                     Noise.Normalize2(ref g2[i, 0], ref g2[i, 1]);
                     for (j = 0; j < 3; j++)
                     {
                         int v = Autodesk.Geometry3D.Util.Random.GetInt(kd++, seed);
-                        g3[i, j] = (float)(v % (Noise.B + Noise.B) - Noise.B) / Noise.B;
+                        g3[i, j] = (float)(((v % (Noise.B + Noise.B)) + Noise.B + Noise.B) % (Noise.B + Noise.B) - Noise.B) / Noise.B;
                     }
                     Noise.Normalize3(ref g3[i, 0], ref g3[i, 1], ref g3[i, 2]);
                 }

@@ -167,8 +167,8 @@ namespace Autodesk.Geometry3D
             while (n > 1)
             {
                 n--;
-                // Picks k from 0..n-1 whenever the float is below 1.
-                int k = RandomOperations.Random_Integer_in_Range(seed, n, 0, n);
+                // Picks k from 0..n; n + 1 comes only of a float of exactly 1, and is kept at n.
+                int k = System.Math.Min(RandomOperations.Random_Integer_in_Range(seed, n, 0, n + 1), n);
                 T value = arr[k];
                 arr[k] = arr[n];
                 arr[n] = value;

@@ -156,11 +156,11 @@ namespace Autodesk.Geometry3D
                 var ray = ImmutableArray.ToArray(array);
                 
                 // Fisher-Yates from the end, with each step drawing index i of the seed's series.
-                // The pick is from [0,i), so an element never stays in place at its own step,
-                // which makes this Sattolo's variant and always a single cycle.
+                // The pick is from [0,i], so every order can come out; the draw is i + 1 only when
+                // the float is exactly 1, and that is kept at i.
                 for (int i = ray.Length - 1; i > 0; i--)
                 {
-                    var pick = Random_Integer_in_Range(seed, i, 0, i);
+                    var pick = Math.Min(Random_Integer_in_Range(seed, i, 0, i + 1), i);
                     var temp = ray[pick];
                     ray[pick] = ray[i];
                     ray[i] = temp;
@@ -193,7 +193,7 @@ namespace Autodesk.Geometry3D
             }
 
             [Impure]
-            [Description("Returns a pseudo-random non-zero integer less than n.")]
+            [Description("Returns a pseudo-random non-negative integer less than n.")]
             public static int PseudoRandomInt(Random r, int max)
             {
                 // Random.Next(max) returns 0..max-1, which can include 0, and throws when max is

@@ -300,6 +300,16 @@ namespace Autodesk.Geometry3D.Tests
         }
 
         [Test]
+        public void TestShuffleGivesEveryOrder()
+        {
+            // A Fisher-Yates shuffle may leave an item in place, so all six orders of three appear.
+            var items = ImmutableArray.Create('a', 'b', 'c');
+            var seeds = Enumerable.Range(0, 300);
+            Assert.AreEqual(6, seeds.Select(seed => new string(RandomOps.Shuffle_Array(seed, items).ToArray())).Distinct().Count());
+            Assert.AreEqual(6, seeds.Select(seed => new string(RandomOperations.Shuffle_Array(seed, items).ToArray())).Distinct().Count());
+        }
+
+        [Test]
         public static void TestNoiseAlgorithms()
         {
             for (var seed = 0; seed < 239487; seed++)
@@ -352,12 +362,16 @@ namespace Autodesk.Geometry3D.Tests
         }
 
         [Test]
-        public static void TestNoiseBelowMinusOne()
+        public static void TestRawNoiseWithinUnitRange()
         {
-            // The raw noise at 176.442 is below -1, which must still give a value in [min, max].
-            Assert.Less(Noise.Noise1(Noise.GetNoiseSetup(), 176.442f), -1);
-            var r = NoiseOps.Noise1(176.442f, 0, 10);
-            Assert.That(r >= 0 && r <= 10, $"Noise1 gave {r}");
+            // With gradients in [-1, 1), 1D gradient noise stays inside [-1, 1].
+            var setup = Noise.GetNoiseSetup();
+            for (var i = 0; i < 100000; i++)
+            {
+                var x = i * 0.01f - 500;
+                var n = Noise.Noise1(setup, x);
+                Assert.That(n >= -1 && n <= 1, $"Noise1({x}) gave {n}");
+            }
         }
 
         [Test]
