@@ -28,8 +28,8 @@ namespace Autodesk.Geometry3D
                 if (shared_start == -1) shared_start = indices[i * 2];
 
                 // A break in chaining means a new piece starts at this segment, so the counter
-                // advances before this segment is recorded.
-                if (i > 0 && indices[(i - 1) * 2 + 1] != indices[i * 2])
+                // advances before this segment is recorded, unless a closed loop just advanced it.
+                if (i > 0 && result[i - 1] == subobject && indices[(i - 1) * 2 + 1] != indices[i * 2])
                 {
                     shared_start = indices[i * 2];
                     subobject++;

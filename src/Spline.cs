@@ -36,7 +36,7 @@ namespace Autodesk.Geometry3D {
 		public IArray<int> SegmentVertexIndices {
 			get {
 				if (_segmentVertexIndices == null) {
-					// Each segment is stored as a triangle (a, b, 0). Dropping every third index
+					// Each segment is stored as a triangle (a, b, a). Dropping every third index
 					// leaves the flat pair list a0, b0, a1, b1, ...
 					_segmentVertexIndices = splineData.Indices.Where (
 						                        (x, i) => {
@@ -247,7 +247,7 @@ namespace Autodesk.Geometry3D {
 			for (int i = 0; i < numSegs; i++) {
 				eightTrisIdxs.Add (segmentVertexIndices [i * 2]);
 				eightTrisIdxs.Add (segmentVertexIndices [i * 2 + 1]);
-				eightTrisIdxs.Add (0);
+				eightTrisIdxs.Add (segmentVertexIndices [i * 2]);
 			}
 
 			var channels = new List<MeshData.BaseChannel> ();
@@ -260,7 +260,7 @@ namespace Autodesk.Geometry3D {
 				for (int i = 0; i < numSegs; i++) {
 					tanIdxs.Add (segmentTangentIndices [i * 2]);
 					tanIdxs.Add (segmentTangentIndices [i * 2 + 1]);
-					tanIdxs.Add (0);
+					tanIdxs.Add (segmentTangentIndices [i * 2]);
 				}
 				MeshData.IndirectChannel<Vector3> tangents = new MeshData.IndirectChannel<Vector3> (TangentsChannelName, MeshData.ChannelType.FaceVertex, tangentBuffer, tanIdxs.ToIArray ());
 				channels.Add (tangents);
@@ -271,8 +271,8 @@ namespace Autodesk.Geometry3D {
 				var types = new MeshData.Channel<int> (SegmentTypesChannelName, MeshData.ChannelType.Face, segmentTypes);
 				channels.Add (types);
 			}
-			// Segments are kept in a triangle mesh: "Topology" holds a triple (a, b, 0) per
-			// segment, and the constant 0 in the third slot is padding, not a real vertex.
+			// Segments are kept in a triangle mesh: "Topology" holds a triple (a, b, a) per
+			// segment; the third slot repeats the segment's own start as padding.
 			var triMeshData = new MeshData (MeshData.CreateIndirectChannel ("Topology", MeshData.ChannelType.FaceVertex, verticesBuffer, eightTrisIdxs.ToIArray ()), 0, channels.ToArray ());
 			this.splineData = new TriMesh (triMeshData);
 		}

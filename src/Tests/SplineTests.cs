@@ -452,6 +452,25 @@ namespace Autodesk.Geometry3D.Tests
         }
 
         [Test]
+        public void TestSplineElementsAndMapping()
+        {
+            var points = ImmutableArray.Create(new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(2, 0, 0), new Vector3(5, 0, 0), new Vector3(6, 0, 0));
+            var tangents = ImmutableArray.Range(6).Select(i => new Vector3(0, i, 0));
+            var indices = ImmutableArray.Create(0, 1, 1, 2, 3, 4);
+            var twoPieces = ViperGeometryOps.SplineShapeOps.CreateSplineFromBuffers(points, indices, tangents, ImmutableArray.Range(6), ImmutableArray.Nil<int>());
+            var elements = ViperGeometryOps.SplineShapeOps.SplineElements(twoPieces);
+            Assert.AreEqual(2, elements.Count);
+            CollectionAssert.AreEqual(new[] { points[3], points[4] }, ViperGeometryOps.SplineShapeOps.SplineVerticesBuffer(elements[1]).ToArray());
+            CollectionAssert.AreEqual(new[] { tangents[4], tangents[5] }, ViperGeometryOps.SplineShapeOps.SplineTangentsBuffer(elements[1]).ToArray());
+
+            // After a closed loop the next piece is numbered one on, so the mapping indexes the elements.
+            var square = ViperGeometryOps.SplineShapeOps.CreateSplineFromKnots(ImmutableArray.Create(new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 1, 0), new Vector3(0, 1, 0)), true);
+            var line = ViperGeometryOps.SplineShapeOps.CreateSplineFromKnots(ImmutableArray.Create(new Vector3(5, 0, 0), new Vector3(6, 0, 0), new Vector3(7, 0, 0)), false);
+            var combined = ViperGeometryOps.SplineShapeOps.CombineSplines(ImmutableArray.Create(square, line));
+            CollectionAssert.AreEqual(new[] { 0, 0, 0, 0, 1, 1 }, ViperGeometryOps.SplineShapeOps.SplineSegmentsToElementsMapping(combined).ToArray());
+        }
+
+        [Test]
         public void TestSplines()
         {
             Assert.That(ValidateSpline(new Spline(), true), "Empty spline validation failed.");
