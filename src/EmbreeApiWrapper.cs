@@ -103,11 +103,11 @@ namespace Autodesk.Geometry3D
         }
 
         /// <summary>
-        /// The nearest hit along the ray.
+        /// The nearest hit along the ray at a distance of at least tnear.
         /// </summary>
-        public static RayTraceIntersection Intersects(IntPtr scene, Ray ray)
+        public static RayTraceIntersection Intersects(IntPtr scene, Ray ray, float tnear = 0)
         {
-            return Query(scene, ray, false);
+            return Query(scene, ray, false, tnear);
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace Autodesk.Geometry3D
             return Query(scene, ray, true);
         }
 
-        private static unsafe RayTraceIntersection Query(IntPtr scene, Ray ray, bool occlusion)
+        private static unsafe RayTraceIntersection Query(IntPtr scene, Ray ray, bool occlusion, float tnear = 0)
         {
             ray.Direction = Vector3.Normalize(ray.Direction);
             var context = new EmbreeApi.RTCIntersectContext { flags = 0, filter = IntPtr.Zero, instID = EmbreeApi.InvalidGeometryId };
@@ -129,7 +129,7 @@ namespace Autodesk.Geometry3D
                 {
                     org_x = ray.Position.X, org_y = ray.Position.Y, org_z = ray.Position.Z,
                     dir_x = ray.Direction.X, dir_y = ray.Direction.Y, dir_z = ray.Direction.Z,
-                    tnear = 0, tfar = float.PositiveInfinity, mask = 0xFFFFFFFF,
+                    tnear = tnear, tfar = float.PositiveInfinity, mask = 0xFFFFFFFF,
                     geomID = EmbreeApi.InvalidGeometryId, instID = EmbreeApi.InvalidGeometryId,
                 };
                 if (occlusion)

@@ -368,12 +368,12 @@ namespace Autodesk.Geometry3D
         }
 
         /// <summary>
-        /// The inputs must be unit vectors. A dot product pushed past 1 or -1 by rounding makes
-        /// Math.Acos return NaN. The result is in radians.
+        /// The inputs must be unit vectors. The dot product is kept within [-1, 1], since rounding
+        /// can push it past either end for parallel vectors. The result is in radians.
         /// </summary>
         public static float AngleOfUnitVectors(Vector3 v1, Vector3 v2)
         {
-            return (float)Math.Acos(Vector3.Dot(v1, v2));
+            return (float)Math.Acos(MathHelper.Clamp(Vector3.Dot(v1, v2), -1, 1));
         }
 
         /// <summary>
@@ -432,19 +432,20 @@ namespace Autodesk.Geometry3D
             return intersections.ToIArray();
         }
         /// <summary>
-        /// Collects every face along the ray by restarting the query past each hit. The loop ends
-        /// on the first miss.
+        /// Collects every face along the ray by restarting the query just past each hit, with the
+        /// ray as given, so each distance is from its position. The loop ends on the first miss.
         /// </summary>
         public static IArray<RayTraceIntersection> RayAllIntersectingFacesHelper(RayTraceScene scene, Ray ray)
         {
             var intersections = new List<RayTraceIntersection>();
 
             var continueRay = true;
+            var tnear = 0f;
 
 
             while(continueRay)
             {
-                var rayModified = EmbreeApiWrapper.Intersects(scene.SceneIntPtr, ray);
+                var rayModified = EmbreeApiWrapper.Intersects(scene.SceneIntPtr, ray, tnear);
 
                 
                 if (rayModified.IsValidHit)
@@ -457,9 +458,9 @@ namespace Autodesk.Geometry3D
                     continueRay = false;
                 }
 
-                // The origin moves slightly beyond raySegmentFar so the next query does not report
-                // the same face again.
-                ray.Position += Vector3.Normalize(ray.Direction) * (1.001f * rayModified.raySegmentFar);
+                // The next query starts slightly beyond raySegmentFar so it does not report the
+                // same face again.
+                tnear += 1.001f * (rayModified.raySegmentFar - tnear);
                 
             }
             

@@ -173,6 +173,9 @@ namespace Autodesk.Geometry3D.Tests
             Assert.AreEqual(1.5708f, QuaternionOps.QuaternionAngle(q), 1e-4f);
             Assert.LessOrEqual(Vector3.Distance(new Vector3(0, 1, 0), QuaternionOps.Rotate(new Vector3(1, 0, 0), q)), 1e-5f);
             Assert.AreEqual(MathHelper.PiOver2, VectorOps.AngleOfVectors(new Vector3(2, 0, 0), new Vector3(0, 3, 0)), 1e-5f);
+            // Parallel and opposite vectors, whose unit dot product rounds past 1 and -1.
+            Assert.AreEqual(0, VectorOps.AngleOfVectors(new Vector3(0, 3, 3), new Vector3(0, 6, 6)), 1e-3f);
+            Assert.AreEqual(MathHelper.Pi, VectorOps.AngleOfVectors(new Vector3(0, 3, 3), new Vector3(0, -3, -3)), 1e-3f);
 
             // Short arrays are zero-padded, and component indices wrap around 0..2.
             var v = VectorOps.Vector_from_Array(ImmutableArray.Create(5f));

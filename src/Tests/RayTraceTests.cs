@@ -50,6 +50,24 @@ namespace Autodesk.Geometry3D.Tests
         }
 
         [Test]
+        public void TestAllHitsMeasuredFromRayPosition()
+        {
+            var scene = FaceRayIntersectionOps.RayTraceScene(true);
+            FaceRayIntersectionOps.RayTraceAddGeometry(scene, TriMeshOps.CreateBox(2, 2, 2));
+            FaceRayIntersectionOps.RayTraceAddGeometry(scene, TriMeshOps.Offset_Mesh(TriMeshOps.Icosahedron(1.5f), new Vector3(5, 0, 0)));
+            var ray = new Ray(new Vector3(-5, 0.3f, 0.2f), Vector3.UnitX);
+
+            // Through the box at x = -1 and 1, then through the icosahedron.
+            var all = FaceRayIntersectionOps.RayTraceAllIntersectingFaces(scene, ray);
+            Assert.AreEqual(4, all.Count);
+            Assert.AreEqual(4, FaceRayIntersectionOps.RayTraceDistance(all[0]), 1e-4f);
+            Assert.AreEqual(6, FaceRayIntersectionOps.RayTraceDistance(all[1]), 1e-4f);
+            foreach (var hit in all.ToEnumerable())
+                Assert.AreEqual(FaceRayIntersectionOps.RayTraceCoordinates(hit).X + 5, FaceRayIntersectionOps.RayTraceDistance(hit), 1e-4f);
+            EmbreeApiWrapper.Instance.DestroyScene(scene);
+        }
+
+        [Test]
         public void TestDynamicScene()
         {
             var scene = FaceRayIntersectionOps.RayTraceScene(false);
