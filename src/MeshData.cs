@@ -433,7 +433,8 @@ namespace Autodesk.Geometry3D
 
                 case ChannelType.FaceEdge:
                 case ChannelType.FaceVertex:
-                    newChannels.Add(channel);
+                    // The topology keeps only the chosen vertices, as the vertex channels do.
+                    newChannels.Add(channel.Name == TopologyChannelName ? CreateIndirectChannel(TopologyChannelName, ChannelType.FaceVertex, Topology.Data.SelectByIndex(vertexIds), Topology.Indices) : channel);
                     break;
                 }
             }

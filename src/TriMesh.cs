@@ -245,6 +245,8 @@ namespace Autodesk.Geometry3D
                     int b = Indices[f * 3 + 1];
                     int c = Indices[f * 3 + 2];
                     Face3 face = GetFace(f);
+                    // A face without area has no normal, so it adds nothing.
+                    if (face.Area == 0) continue;
                     Vector3 faceNormal = face.Normal;
                     // Each face normal is weighted by the angle at that corner, so a vertex's
                     // normal is not skewed by how many thin triangles surround it.
@@ -564,8 +566,8 @@ namespace Autodesk.Geometry3D
                 foreach (KeyValuePair<string, BaseChannel> kvp in mesh.MeshData.Channels)
                 {
                     // Face channels are remapped by the original face ids, vertex channels by the
-                    // original vertex ids, and face-vertex or unknown channels by the original
-                    // corner positions. Any other channel type is carried over unchanged.
+                    // original vertex ids, and face-vertex, face-edge or unknown channels by the
+                    // original corner positions. Any other channel type is carried over unchanged.
                     if (oldFaceIdsToNew.ContainsKey(subObject) && kvp.Value.ChannelType == ChannelType.Face)
                     {
                         BaseChannel remappedChanel = kvp.Value.Remap(oldFaceIdsToNew[subObject].ToIArray());
@@ -580,7 +582,7 @@ namespace Autodesk.Geometry3D
                         BaseChannel remappedChanel = kvp.Value.Remap(oldVertIdsToNew[subObject].Keys.ToIArray());
                         newChannels.Add(remappedChanel);
                     }
-                    else if (oldIndIdsToNew.ContainsKey(subObject) && (kvp.Value.ChannelType == ChannelType.FaceVertex || kvp.Value.ChannelType == ChannelType.Unknown))
+                    else if (oldIndIdsToNew.ContainsKey(subObject) && (kvp.Value.ChannelType == ChannelType.FaceVertex || kvp.Value.ChannelType == ChannelType.FaceEdge || kvp.Value.ChannelType == ChannelType.Unknown))
                     {
                         BaseChannel remappedChanel = kvp.Value.Remap(oldIndIdsToNew[subObject].ToIArray());
                         newChannels.Add(remappedChanel);

@@ -71,6 +71,10 @@ namespace Autodesk.Geometry3D.Tests
             var triSphere = TriMeshOps.SphereTriMesh(2, 8, 4);
             Assert.AreEqual(8 * 4 * 2, triSphere.NumFaces);
             AssertOutward(triSphere, Vector3.Zero);
+            // The pole rows give faces without area, which add nothing to the vertex normals.
+            var normals = TriMeshOps.VertexNormals(triSphere);
+            for (int i = 0; i < triSphere.NumVertices; i++)
+                Assert.Greater(Vector3.Dot(normals[i], Vector3.Normalize(triSphere.Vertices[i])), Math.Cos(MathHelper.ToRadians(30)), $"vertex {i}: {normals[i]}");
 
             // A quarter turn by a half of the way from pole to pole, open on all sides.
             var section = QuadMeshOps.SphereSectionQuadMesh(2, 4, 0, 0.25f, 0.25f, 0.5f);

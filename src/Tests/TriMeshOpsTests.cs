@@ -101,6 +101,25 @@ namespace Autodesk.Geometry3D.Tests
         }
 
         [Test]
+        public void TestSplitsAndFiltersCarryChannels()
+        {
+            // A box has a face-edge channel, "Visible edge", with one entry per corner.
+            var box = TriMeshOps.CreateBox(2, 2, 2);
+            var halves = TriMeshOps.SplitMeshByFace(box, ImmutableArray.Create(0, 0, 0, 0, 0, 0, 1, 1, 1, 1, 1, 1));
+            Assert.AreEqual(2, halves.Count);
+            Assert.IsTrue(halves.All(h => h.NumFaces == 6 && h.MeshData.GetChannel("Visible edge").ChannelDataSize == 18));
+            var boxes = TriMeshOps.MeshElements(TriMesh.Combine(ImmutableArray.Create(box, TriMeshOps.Offset_Mesh(box, new Vector3(5, 0, 0)))));
+            Assert.IsTrue(boxes.Count == 2 && boxes.All(b => b.NumVertices == 8 && b.NumFaces == 12));
+
+            // Points without faces keep their vertex channel for the chosen vertices.
+            var points = ImmutableArray.Range(5).Select(i => new Vector3(i, 0, 0));
+            var data = new MeshData(points, ImmutableArray.Nil<int>()).CreateAndAssignChannel("Weight", MeshData.ChannelType.Vertex, ImmutableArray.Range(5));
+            var kept = TriMeshOps.FilterVertices(TriMeshOps.CreateMeshWithMeshData(points, ImmutableArray.Nil<int>(), data), i => i % 2 == 0);
+            Assert.AreEqual(3, kept.NumVertices);
+            CollectionAssert.AreEqual(new[] { 0, 2, 4 }, ((MeshData.Channel<int>)kept.MeshData.GetChannel("Weight")).Data.ToArray());
+        }
+
+        [Test]
         public void TestRandomTransformsOnMesh()
         {
             var box = TriMeshOps.CreateBox(2, 2, 2);
