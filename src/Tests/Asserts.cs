@@ -7,7 +7,8 @@ namespace Autodesk.Geometry3D.Tests
     {
         public static void AssertNear(Vector3 expected, Vector3 actual)
         {
-            Assert.Less(Vector3.Distance(expected, actual), 1e-4f, $"expected {expected}, got {actual}");
+            // Assert.Less would take a NaN distance as less.
+            Assert.That(Vector3.Distance(expected, actual) < 1e-4f, $"expected {expected}, got {actual}");
         }
     }
 }
