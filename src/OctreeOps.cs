@@ -77,10 +77,10 @@ namespace Autodesk.Geometry3D
                 int closest = -1;
                 for (int i = 0; i < closerThanOthers.Count; i++)
                 {
-                    // Uses a not-greater test, so ties go to the later face and a NaN distance is
-                    // still accepted. If the vertex has no faces, closest stays -1 and the indexer
-                    // throws.
-                    if (!(closerThanOthers[i].Item1 > dist))
+                    // Takes a face only when it is strictly closer, so a NaN distance from a face
+                    // without area is passed over. If the vertex has no faces, closest stays -1 and
+                    // the indexer throws.
+                    if (closerThanOthers[i].Item1 < dist)
                     {
                         dist = closerThanOthers[i].Item1;
                         closest = i;

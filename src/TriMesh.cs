@@ -482,9 +482,8 @@ namespace Autodesk.Geometry3D
             int minIndex = -1;
             for (int i = 0; i < closestPoints.Count; i++)
             {
-                // Written as "not greater" so that a NaN distance is still taken and ties go to
-                // the later face.
-                if (!(closestPoints[i].Item1 > currentDistance))
+                // Only a strictly closer face is taken, so a NaN distance is passed over.
+                if (closestPoints[i].Item1 < currentDistance)
                 {
                     currentDistance = closestPoints[i].Item1;
                     minIndex = i;

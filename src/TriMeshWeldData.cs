@@ -110,11 +110,11 @@ namespace Autodesk.Geometry3D
                     int vindex = verticesNearIdsList[vertexIdNearId];
 
                     // Vertices that share a face are never welded, so no triangle collapses into a
-                    // degenerate one.
+                    // degenerate one; nor is a vertex that an earlier group already took.
                     bool shareOneCommonFace = mVertexDataContainer[vtxData.VertexId].FacesList.Any(fvid => 
                         mVertexDataContainer[vindex].FacesList.Any(x => x.FaceId == fvid.FaceId));
 
-                    if(mVertexDataContainer[vindex].VertexId != vtxData.VertexId && !shareOneCommonFace)
+                    if(mVertexDataContainer[vindex].VertexId != vtxData.VertexId && !shareOneCommonFace && !positionsAnalysedFlags[vindex])
                     {
                         verticesToWeldIdsList.Add(vindex);
                     }

@@ -139,7 +139,7 @@ namespace Autodesk.Geometry3D
         }
 
         /// <summary>
-        /// The radius test is inclusive. The box pruning uses a strict comparison.
+        /// The radius test and the box pruning are both inclusive.
         /// </summary>
         public IArray<int> FindPointsNear(Vector3 v, float dist)
         {
@@ -147,7 +147,7 @@ namespace Autodesk.Geometry3D
 
             var distSq = dist * dist;
 
-            var leaves = Root.YieldLeaves(octant => octant.Box.DistanceSquaredFrom(v) < distSq);
+            var leaves = Root.YieldLeaves(octant => octant.Box.DistanceSquaredFrom(v) <= distSq);
 
             foreach (var oct in leaves)
             {

@@ -43,12 +43,20 @@ namespace Autodesk.Geometry3D.Tests
             Assert.AreEqual(0, nearest[0]);
             CollectionAssert.AreEquivalent(new[] { 1, 4, 16 }, nearest.Skip(1));
             CollectionAssert.AreEquivalent(new[] { 0, 1, 4, 16 }, OctreeOps.OctreeNearPoints(octree, Vector3.Zero, 1).ToArray());
+            // Points at exactly the distance count in every octant, as they do for a sphere.
+            var sphere = new BoundingSphere(Vector3.One, 1);
+            CollectionAssert.AreEquivalent(OctreeOps.OctreePointsInSphere(octree, sphere).ToArray(), OctreeOps.OctreeNearPoints(octree, Vector3.One, 1).ToArray());
+            Assert.AreEqual(7, OctreeOps.OctreeNearPoints(octree, Vector3.One, 1).Count);
             CollectionAssert.AreEquivalent(new[] { 0 }, OctreeOps.OctreePointsInBox(octree, new BoundingBox(new Vector3(-0.5f), new Vector3(0.5f))).ToArray());
             CollectionAssert.AreEquivalent(new[] { 47, 59, 62, 63 }, OctreeOps.OctreePointsInSphere(octree, new BoundingSphere(new Vector3(3), 1)).ToArray());
 
             // Above the box's top face, whose nearest corner (1,1,1) it shares.
             var box = TriMeshOps.CreateBox(2, 2, 2);
             Assert.Less(Vector3.Distance(new Vector3(0.2f, 0.3f, 1), OctreeOps.ClosestPointOnSurface(box, new Vector3(0.2f, 0.3f, 5))), 1e-5f);
+
+            // The sphere's pole faces without area give NaN distances, which are passed over.
+            var closest = OctreeOps.ClosestPointOnSurface(TriMeshOps.SphereTriMesh(5, 16, 8), new Vector3(0.3f, 0.2f, 8));
+            Assert.That(Vector3.Distance(new Vector3(0, 0, 5), closest) < 0.5f, closest.ToString());
         }
     }
 }

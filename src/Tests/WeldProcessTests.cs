@@ -71,5 +71,20 @@ namespace Autodesk.Geometry3D.Tests
                 Console.WriteLine(vertex);
             }
         }
+
+        [Test]
+        public void TestWeldGroupsTakeEachVertexOnce()
+        {
+            // The first corners a, b and c lie in a chain: a-b and b-c are within 0.1, a-c is not.
+            var vertices = ImmutableArray.Create(
+                new Vector3(0, 0, 0), new Vector3(0, 10, 0), new Vector3(0, 0, 10),
+                new Vector3(0.08f, 0, 0), new Vector3(0.08f, 20, 0), new Vector3(0.08f, 0, 20),
+                new Vector3(0.16f, 0, 0), new Vector3(0.16f, 30, 0), new Vector3(0.16f, 0, 30));
+            var welded = ViperGeometryOps.TriMeshOps.WeldMesh(0.1f, ViperGeometryOps.TriMeshOps.CreateMesh(vertices, ImmutableArray.Range(9)));
+            Assert.AreEqual(8, welded.NumVertices);
+            Assert.AreEqual(welded.Indices[0], welded.Indices[3]);
+            Assert.Less(Vector3.Distance(new Vector3(0.04f, 0, 0), welded.GetFace(0).A), 1e-5f);
+            Assert.Less(Vector3.Distance(new Vector3(0.16f, 0, 0), welded.GetFace(2).A), 1e-5f);
+        }
     }
 }
