@@ -1,4 +1,3 @@
-using System;
 using Autodesk.Sequences;
 using Microsoft.Xna.Framework;
 using NUnit.Framework;
