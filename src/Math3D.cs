@@ -36,9 +36,10 @@ namespace Autodesk.Geometry3D
         public static float Angle(Vector3 v1, Vector3 v2)
         {
             float cosineA = Vector3.Dot(Vector3.Normalize(v1), Vector3.Normalize(v2));
-            // Rounding can push the dot product of unit vectors just above 1, where Acos returns
-            // NaN, so the angle is set to 0 instead.
+            // Rounding can push the dot product of unit vectors just past 1 or -1, where Acos
+            // returns NaN, so the angle is set to 0 or Pi instead.
             if (cosineA > 1.0f) return 0;
+            if (cosineA < -1.0f) return MathHelper.Pi;
             return (float)Math.Acos(cosineA);
         }
 
@@ -66,9 +67,8 @@ namespace Autodesk.Geometry3D
         /// </summary>
         public static bool IsPerpendicular(Vector3 v1, Vector3 v2)
         {
-            // float.Epsilon is the smallest positive float, so only a dot product that is
-            // effectively exactly zero passes.
-            return Math.Abs(Vector3.Dot(v1, v2)) <= float.Epsilon;
+            // The margin is TOLERANCE, so rounding in the dot product does not fail the test.
+            return Math.Abs(Vector3.Dot(v1, v2)) <= TOLERANCE;
         }
 
         /// <summary>

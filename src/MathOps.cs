@@ -130,13 +130,13 @@ namespace Autodesk.Geometry3D
             }
 
             /// <summary>
-            /// float.Epsilon is the smallest positive float, so this holds only for bit-identical
-            /// values or neighbouring denormals. It is effectively exact equality.
+            /// Values within Math3D.TOLERANCE of each other count as equal, so ordinary rounding
+            /// error does not tell them apart.
             /// </summary>
             [Description("Returns to true if two floating points values are approximately the same.")]
             public static bool FloatEquals(float x, float y)
             {
-                return Math.Abs(x - y) <= float.Epsilon;
+                return Math.Abs(x - y) <= Math3D.TOLERANCE;
             }
         }
     }

@@ -29,8 +29,8 @@ namespace Autodesk.Geometry3D
                 if (!intersects.HasValue)
                 {
                     intersects = -new Ray(ray.Position, normalized).Intersects(new Plane(normalized, 0.0f));
-                    // When neither direction hits, for example a position on the origin plane, it
-                    // throws instead of returning a plane.
+                    // A position on the origin plane already hits at 0 above, so D is 0; only
+                    // when neither direction hits does it throw instead of returning a plane.
                     if (!intersects.HasValue)
                         throw new ViperInvalidArgumentException(string.Format(Resource.UnableToConstructPlane, ray));
                 }

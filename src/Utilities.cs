@@ -20,7 +20,7 @@ namespace Autodesk.Geometry3D
 
         public static bool NearlyEquals(float x, float y)
         {
-            return Math.Abs(x - y) <= Epsilon;
+            return Math.Abs(x - y) <= Math3D.TOLERANCE;
         }
 
         public static bool PointInsideEdge(ref Vector3 edgeA, ref Vector3 edgeB, ref Vector3 point)
@@ -98,7 +98,7 @@ namespace Autodesk.Geometry3D
                     nneg++;
                 }
 
-                if ((npos | nneg) != 0)// doesn't equal zero
+                if (npos != 0 && nneg != 0)// on both sides of the edges
                 {
                     return false;/// point outside         
                 }
@@ -106,7 +106,8 @@ namespace Autodesk.Geometry3D
                 verta = vertb;
             }
 
-            if ((npos | nneg) == 0)
+            // No edge saw the point on the other side from another.
+            if (npos == 0 || nneg == 0)
             {
                 return true;// coincident / inside        
             }
@@ -255,14 +256,15 @@ namespace Autodesk.Geometry3D
             var normal = p.Normal;
             normal.Normalize();
 
-            var planePoint = -Vector3.Transform(p.D * normal, m);
-
-            // The new distance is an absolute length, so it is never negative.
-            var newDistance = Math.Abs(planePoint.Length());
+            var planePoint = Vector3.Transform(-p.D * normal, m);
 
             var newNormal = Vector3.TransformNormal(normal, m);
 
             newNormal.Normalize();
+
+            // MonoGame reads a plane as n.p + D = 0, so D is minus the moved point's distance
+            // along the new normal, with its sign.
+            var newDistance = -Vector3.Dot(newNormal, planePoint);
 
             return new Plane(newNormal, newDistance);
         }

@@ -20,6 +20,28 @@ namespace Autodesk.Geometry3D.Tests
             Assert.AreEqual(7, MathOps.GreaterInt(3, 7));
             Assert.AreEqual(7, MathOps.GreaterInt(7, 3));
             Assert.AreEqual(3, MathOps.LesserInt(7, 3));
+            // The sum rounds to a float other than 3.3f.
+            Assert.IsTrue(MathOps.FloatEquals(1.1f + 2.2f, 3.3f));
+            Assert.IsFalse(MathOps.FloatEquals(3.3f, 3.31f));
+        }
+
+        [Test]
+        public void TestPlaneAndTriangleUtilities()
+        {
+            // A point inside the triangle, wound either way, and one outside it.
+            Vector3 a = Vector3.Zero, b = new Vector3(2, 0, 0), c = new Vector3(0, 2, 0);
+            var inside = new Vector3(0.5f, 0.5f, 0);
+            var outside = new Vector3(3, 3, 0);
+            Assert.IsTrue(Utilities.PointInsidePoly(ref a, ref b, ref c, ref inside));
+            Assert.IsTrue(Utilities.PointInsidePoly(ref a, ref c, ref b, ref inside));
+            Assert.IsFalse(Utilities.PointInsidePoly(ref a, ref b, ref c, ref outside));
+
+            // The plane z = 5 facing +Z, turned upside down and moved by (1,1,1): z = -4 facing -Z.
+            var plane = new Plane(Vector3.UnitZ, -5);
+            var m = Matrix.CreateRotationX(MathHelper.Pi) * Matrix.CreateTranslation(1, 1, 1);
+            var moved = Utilities.TransformPlane(ref plane, ref m);
+            AssertNear(-Vector3.UnitZ, moved.Normal);
+            Assert.AreEqual(-4, moved.D, 1e-5f);
         }
 
         [Test]

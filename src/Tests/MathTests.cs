@@ -176,6 +176,7 @@ namespace Autodesk.Geometry3D.Tests
             // Parallel and opposite vectors, whose unit dot product rounds past 1 and -1.
             Assert.AreEqual(0, VectorOps.AngleOfVectors(new Vector3(0, 3, 3), new Vector3(0, 6, 6)), 1e-3f);
             Assert.AreEqual(MathHelper.Pi, VectorOps.AngleOfVectors(new Vector3(0, 3, 3), new Vector3(0, -3, -3)), 1e-3f);
+            Assert.AreEqual(MathHelper.Pi, Math3D.Angle(new Vector3(0.3f, 0.7f, 0.1f), new Vector3(-0.3f, -0.7f, -0.1f)), 1e-3f);
 
             // Short arrays are zero-padded, and component indices wrap around 0..2.
             var v = VectorOps.Vector_from_Array(ImmutableArray.Create(5f));
