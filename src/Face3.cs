@@ -228,7 +228,7 @@ namespace Autodesk.Geometry3D
 
         public float? IntersectsV2(Ray ray)
         {
-            Intersects(ray, out float? distance);
+            IntersectsV2(ray, out float? distance);
             return distance;
         }
 
@@ -250,10 +250,11 @@ namespace Autodesk.Geometry3D
 
         public bool IsPointInsideTriangle(Vector3 point)
         {
-            // The weights use only X and Y, with twice the 3D area as divisor. The strict
+            // The weights of B and C are signed areas taken along the face normal, with twice the
+            // area as divisor, so they hold in any plane and for either winding. The strict
             // comparisons below mean points exactly on an edge return false.
-            float alpha = (A.Y * C.X - A.X * C.Y + point.X * (C.Y - A.Y) + point.Y * (A.X - C.X)) / (2 * Area);
-            float beta = (A.X * B.Y - A.Y * B.X + point.X * (A.Y - B.Y) + point.Y * (B.X - A.X)) / (2 * Area);
+            float alpha = Vector3.Dot(Vector3.Cross(point - A, C - A), Normal) / (2 * Area);
+            float beta = Vector3.Dot(Vector3.Cross(B - A, point - A), Normal) / (2 * Area);
             return (alpha > 0 && beta > 0 && 1 - alpha - beta > 0);
         }
 

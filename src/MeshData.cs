@@ -416,6 +416,10 @@ namespace Autodesk.Geometry3D
         public MeshData RemapVertices(IArray<int> vertexIds)
         {
             var newChannels = new List<BaseChannel>();
+            // The topology's indices name old vertices; this gives each its new id, or -1 when it
+            // is not kept.
+            var newVertexIds = Enumerable.Repeat(-1, Topology.Data.Count).ToArray();
+            for (var i = 0; i < vertexIds.Count; ++i) newVertexIds[vertexIds[i]] = i;
 
             foreach (var channel in Channels.Values)
             {
@@ -433,8 +437,9 @@ namespace Autodesk.Geometry3D
 
                 case ChannelType.FaceEdge:
                 case ChannelType.FaceVertex:
-                    // The topology keeps only the chosen vertices, as the vertex channels do.
-                    newChannels.Add(channel.Name == TopologyChannelName ? CreateIndirectChannel(TopologyChannelName, ChannelType.FaceVertex, Topology.Data.SelectByIndex(vertexIds), Topology.Indices) : channel);
+                    // The topology keeps only the chosen vertices, as the vertex channels do, and
+                    // its indices are renumbered to them.
+                    newChannels.Add(channel.Name == TopologyChannelName ? CreateIndirectChannel(TopologyChannelName, ChannelType.FaceVertex, Topology.Data.SelectByIndex(vertexIds), Topology.Indices.Select(i => newVertexIds[i])) : channel);
                     break;
                 }
             }

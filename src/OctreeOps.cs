@@ -69,7 +69,10 @@ namespace Autodesk.Geometry3D
                 // An empty mesh has no closest vertex and returns a point at +infinity.
                 if (index < 0) return new Vector3(float.PositiveInfinity,float.PositiveInfinity,float.PositiveInfinity);
 
-                var closerThanOthers = (from faceId in mesh.GetFacesFromVertexIndex(index).ToEnumerable()
+                var faceIds = mesh.GetFacesFromVertexIndex(index);
+                // A vertex used by no face leaves nothing to test, so every face is tested instead.
+                if (faceIds.Count == 0) faceIds = ImmutableArray.Range(mesh.NumFaces);
+                var closerThanOthers = (from faceId in faceIds.ToEnumerable()
                                         let face = mesh.GetFace(faceId)
                                         select Utilities.ClosestPointOnTriangle(face, point)).ToList();
 
@@ -78,14 +81,16 @@ namespace Autodesk.Geometry3D
                 for (int i = 0; i < closerThanOthers.Count; i++)
                 {
                     // Takes a face only when it is strictly closer, so a NaN distance from a face
-                    // without area is passed over. If the vertex has no faces, closest stays -1 and
-                    // the indexer throws.
+                    // without area is passed over.
                     if (closerThanOthers[i].Item1 < dist)
                     {
                         dist = closerThanOthers[i].Item1;
                         closest = i;
                     }
                 }
+                // A mesh without faces has no surface, and returns a point at +infinity as an
+                // empty mesh does.
+                if (closest < 0) return new Vector3(float.PositiveInfinity,float.PositiveInfinity,float.PositiveInfinity);
                 return closerThanOthers[closest].Item2;
             }
 

@@ -86,10 +86,11 @@ namespace Autodesk.Geometry3D
 
         private IArray<IArray<int>> _reverseVertexFaceLookup;
         /// <summary>
-        /// Cached on the first call to GetFacePolygonIds; later calls return it whatever
-        /// visibleEdges they pass.
+        /// Cached by GetFacePolygonIds for the visibleEdges array it was computed from; another
+        /// array computes it again.
         /// </summary>
         private IArray<int> _facePolygonIds;
+        private IArray<bool> _facePolygonIdsVisibleEdges;
 
         /// <summary>
         /// True if the mesh represents an empty mesh. Empty meshes are graphic-wise equal.
@@ -257,9 +258,9 @@ namespace Autodesk.Geometry3D
 
                 for (int vi=0;vi< NumVertices;vi++)
                 {
-                    // A vertex used by no face keeps a zero sum, and normalizing a zero vector
-                    // gives NaN components.
-                    normals[vi] = Vector3.Normalize(normals[vi]);
+                    // A vertex used by no face keeps a zero sum, which stays zero: normalizing a
+                    // zero vector would give NaN components.
+                    if (normals[vi] != Vector3.Zero) normals[vi] = Vector3.Normalize(normals[vi]);
                 }
                 vertexNormalChannel = CreateIndirectChannel("Vertex normal", ChannelType.FaceVertex, normals.ToIArray(), Indices);
                 // The computed normals are appended as a channel so the next call returns them
@@ -309,6 +310,11 @@ namespace Autodesk.Geometry3D
 
         public IArray<int> GetFacePolygonIds(IArray<bool> visibleEdges)
         {
+            if (_facePolygonIdsVisibleEdges != visibleEdges)
+            {
+                _facePolygonIds = null;
+                _facePolygonIdsVisibleEdges = visibleEdges;
+            }
             // An empty mesh gets an empty array without exploring any faces.
             return _facePolygonIds ?? (_facePolygonIds = IsEmpty ? ImmutableArray.Create<int>() : SubObjectFacesByRegion(visibleEdges));
         }
@@ -476,7 +482,10 @@ namespace Autodesk.Geometry3D
             }
             // Only faces touching the closest vertex are tested, so the answer can miss a nearer
             // point inside a larger face that does not use that vertex.
-            var closestPoints = mesh.GetFacesFromVertexIndex(closestVertex).ToEnumerable()
+            var faceIds = mesh.GetFacesFromVertexIndex(closestVertex);
+            // A vertex used by no face leaves nothing to test, so every face is tested instead.
+            if (faceIds.Count == 0) faceIds = ImmutableArray.Range(mesh.NumFaces);
+            var closestPoints = faceIds.ToEnumerable()
                 .Select(faceId => Utilities.ClosestPointOnTriangle(mesh.GetFace(faceId), point)).ToList();
             float currentDistance = float.PositiveInfinity;
             int minIndex = -1;
@@ -490,6 +499,11 @@ namespace Autodesk.Geometry3D
                 }
             }
 
+            // A mesh without faces has no surface point either.
+            if (minIndex < 0)
+            {
+                return new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
+            }
             return closestPoints[minIndex].Item2;
         }
 

@@ -70,6 +70,12 @@ namespace Autodesk.Geometry3D.Tests
             Assert.AreEqual(5, hit.Item2, 1e-5f);
             Assert.IsFalse(FaceOps.FaceRayIntersection(face, new Ray(new Vector3(5, 3, 3), -Vector3.UnitX)).Item1);
             Assert.IsFalse(FaceOps.FaceRayIntersection(face, new Ray(new Vector3(5, 0.5f, 0.5f), Vector3.UnitX)).Item1);
+
+            // The plane-and-point test, on the same face and on a clockwise face in XY.
+            Assert.AreEqual(5, face.IntersectsV2(new Ray(new Vector3(5, 0.5f, 0.5f), -Vector3.UnitX)).Value, 1e-5f);
+            Assert.IsNull(face.IntersectsV2(new Ray(new Vector3(5, 3, 3), -Vector3.UnitX)));
+            var clockwise = new Face3(Vector3.Zero, new Vector3(0, 2, 0), new Vector3(2, 0, 0));
+            Assert.AreEqual(3, clockwise.IntersectsV2(new Ray(new Vector3(0.5f, 0.5f, 3), -Vector3.UnitZ)).Value, 1e-5f);
         }
     }
 }

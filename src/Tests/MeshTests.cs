@@ -57,6 +57,8 @@ namespace Autodesk.Geometry3D.Tests
             var hiddenDiagonal = ImmutableArray.Create(true, true, false, false, true, true);
             CollectionAssert.AreEqual(new[] { 0, 0 }, mesh.SubObjectFacesByRegion(hiddenDiagonal).ToArray());
             CollectionAssert.AreEqual(new[] { 0, 1 }, mesh.SubObjectFacesByRegion(ImmutableArray.Repeat(true, 6)).ToArray());
+            CollectionAssert.AreEqual(new[] { 0, 0 }, mesh.GetFacePolygonIds(hiddenDiagonal).ToArray());
+            CollectionAssert.AreEqual(new[] { 0, 1 }, mesh.GetFacePolygonIds(ImmutableArray.Repeat(true, 6)).ToArray());
         }
 
         [Test]

@@ -3,6 +3,7 @@ using Autodesk.Sequences;
 using Microsoft.Xna.Framework;
 using NUnit.Framework;
 using static Autodesk.Geometry3D.ViperGeometryOps;
+using static Autodesk.Geometry3D.Tests.Asserts;
 
 namespace Autodesk.Geometry3D.Tests
 {
@@ -53,6 +54,10 @@ namespace Autodesk.Geometry3D.Tests
             // Above the box's top face, whose nearest corner (1,1,1) it shares.
             var box = TriMeshOps.CreateBox(2, 2, 2);
             Assert.Less(Vector3.Distance(new Vector3(0.2f, 0.3f, 1), OctreeOps.ClosestPointOnSurface(box, new Vector3(0.2f, 0.3f, 5))), 1e-5f);
+            // A vertex used by no face lies nearer than the box; the box's top is still found.
+            var withLoose = new TriMesh(box.Vertices.ToEnumerable().Append(new Vector3(0, 0, 4)).ToIArray(), box.Indices);
+            AssertNear(new Vector3(0.2f, 0.3f, 1), OctreeOps.ClosestPointOnSurface(withLoose, new Vector3(0.2f, 0.3f, 5)));
+            Assert.AreEqual(float.PositiveInfinity, OctreeOps.ClosestPointOnSurface(new TriMesh(box.Vertices, ImmutableArray.Create<int>()), Vector3.Zero).X);
 
             // The sphere's pole faces without area give NaN distances, which are passed over.
             var closest = OctreeOps.ClosestPointOnSurface(TriMeshOps.SphereTriMesh(5, 16, 8), new Vector3(0.3f, 0.2f, 8));

@@ -117,6 +117,10 @@ namespace Autodesk.Geometry3D.Tests
             var kept = TriMeshOps.FilterVertices(TriMeshOps.CreateMeshWithMeshData(points, ImmutableArray.Nil<int>(), data), i => i % 2 == 0);
             Assert.AreEqual(3, kept.NumVertices);
             CollectionAssert.AreEqual(new[] { 0, 2, 4 }, ((MeshData.Channel<int>)kept.MeshData.GetChannel("Weight")).Data.ToArray());
+
+            // Vertices in reverse order: every face keeps its corners.
+            var reversed = new TriMesh(box.MeshData.RemapVertices(ImmutableArray.Range(8).Select(i => 7 - i)));
+            CollectionAssert.AreEqual(box.FaceVertices.ToArray(), reversed.FaceVertices.ToArray());
         }
 
         [Test]
