@@ -48,6 +48,11 @@ namespace Autodesk.Geometry3D
         /// </summary>
         private static NoiseStruct _noiseSetup = null;
 
+        /// <summary>
+        /// One lock for every caller, so the shared setups are built once.
+        /// </summary>
+        private static readonly object s_lock = new object();
+
         public class NoiseStruct
         {
             public int[]    p;
@@ -120,7 +125,6 @@ namespace Autodesk.Geometry3D
 
         public static NoiseStruct GetNoiseSetup()
         {
-            object s_lock = new object();
             if (_noiseSetup == null)
             {
                 lock(s_lock)
@@ -268,14 +272,15 @@ namespace Autodesk.Geometry3D
 
         /// <summary>
         /// Sums Noise3 octaves, scaling the point by lacunarity after each one. The loop runs once
-        /// for each integer i below octaves, so 3.5 runs i = 0..3.
+        /// for each whole octave, and a fraction adds that part of the next, so 3.5 runs i = 0..2
+        /// and adds half of octave 3, the last entry that Setup wrote.
         /// </summary>
         public static double fBm1(fBm1Setup setupData, Vector3 point, double lacunarity, double octaves)
         {
             int i;
             double value = 0.0;
             NoiseStruct initialSetup = Noise.GetNoiseSetup();
-            for (i = 0; i < octaves; i++)
+            for (i = 0; i < (int)octaves; i++)
             {
                 value += Noise3(initialSetup, point) * setupData.Exponent_array[i];
                 point *= (float)lacunarity;
@@ -357,7 +362,6 @@ namespace Autodesk.Geometry3D
 
         public static CellStruct GetCellSetup()
         {
-            object s_lock = new object();
             if ( _cellSetup == null )
             {
                 lock(s_lock)
@@ -387,9 +391,9 @@ namespace Autodesk.Geometry3D
                 dist[j] = dist[j - 1];
                 found[j] = found[j - 1];
                 if (celIDs != null)
-                    celIDs.Insert(j, celIDs[j - 1]);
+                    celIDs[j] = celIDs[j - 1];
                 if (grads != null)
-                    grads.Insert(j, grads[j - 1]);
+                    grads[j] = grads[j - 1];
                 j--;
             }
             dist[i] = d;
@@ -439,10 +443,10 @@ namespace Autodesk.Geometry3D
                         found[j] = true;
                         dist[j] = probSum;
                         if (celIDs != null)
-                            celIDs.Insert(j, seed + i);
+                            celIDs[j] = seed + i;
                         if (grads == null)
                             break;
-                        grads.Insert(j, -point);
+                        grads[j] = -point;
                     }
                     break;
                 }

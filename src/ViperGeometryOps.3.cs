@@ -51,8 +51,10 @@ namespace Autodesk.Geometry3D
                 // inside [0,1], so the lerp stays between lowVal and highVal.
                 var v = ViperGeometryOps.MathOps.ClampFloat(ViperGeometryOps.MathOps.Rescale_Float(vt, -1.0f, 1.0f), 0, 1);
                 var result = ViperGeometryOps.MathOps.FloatLerp(lowVal, highVal, v);
-                // Results near zero or infinite fall back to a bound: highVal when the range is
-                // wholly negative, otherwise lowVal.
+                // Results near zero are zero when the range holds zero. Otherwise they, and
+                // infinite results, fall back to a bound: highVal when the range is wholly
+                // negative, otherwise lowVal.
+                if (Math.Abs(result) < 1e-6 && lowVal < 0 && highVal > 0) return 0;
                 if (Math.Abs(result) < 1e-6 || float.IsPositiveInfinity(result) || float.IsNegativeInfinity(result))
                 {
                     return highVal < 0 ? highVal : lowVal;
@@ -91,7 +93,9 @@ namespace Autodesk.Geometry3D
                 // The same clamp to [0,1] as Noise1 keeps the result between the bounds.
                 var v = ViperGeometryOps.MathOps.ClampFloat(ViperGeometryOps.MathOps.Rescale_Float(vt, -1.0f, 1.0f), 0, 1);
                 var result = ViperGeometryOps.MathOps.FloatLerp(lowVal, highVal, v);
-                // The same fallback to a bound as Noise1 for results near zero or infinite.
+                // The same zero and fallback to a bound as Noise1 for results near zero or
+                // infinite.
+                if (Math.Abs(result) < 1e-6 && lowVal < 0 && highVal > 0) return 0;
                 if (Math.Abs(result) < 1e-6 || float.IsPositiveInfinity(result) || float.IsNegativeInfinity(result))
                 {
                     return highVal < 0? highVal : lowVal;

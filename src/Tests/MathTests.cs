@@ -379,6 +379,24 @@ namespace Autodesk.Geometry3D.Tests
         }
 
         [Test]
+        public static void TestNoiseZeroAndFractionalOctaves()
+        {
+            // Gradient noise is zero at lattice points, the middle of a range around zero.
+            Assert.AreEqual(0, NoiseOps.Noise1(2, -1, 1), 1e-6f);
+            Assert.AreEqual(0, NoiseOps.Noise3(new Vector3(1, 2, 3), -1, 1), 1e-6f);
+
+            // Half an octave past two adds half of the third octave.
+            var p = new Vector3(0.3f, 0.4f, 0.5f);
+            double FBm(double octaves)
+            {
+                var setup = new Noise.fBm1Setup();
+                setup.Setup(1, 2, octaves);
+                return Noise.fBm1(setup, p, 2, octaves);
+            }
+            Assert.AreEqual((FBm(2) + FBm(3)) / 2, FBm(2.5), 1e-9);
+        }
+
+        [Test]
         public static void TestCellAlgorithms()
         {
             {

@@ -812,12 +812,12 @@ namespace Autodesk.Geometry3D.Tests
                     true
                 );
 
-                // The Zip results are never enumerated, so the compare assertions inside these
-                // lambdas do not run.
+                // The Zip is lazy; ToArray reads every pair, so the compare assertions inside
+                // these lambdas run.
                 samples.Zip(loopedSamples, (a, b) => {
                     Assert.That(compareFunc(a,b), funcName + " failure - " + samplesName + " looped points do not match.");
                     return true;
-                });
+                }).ToArray();
 
 
                 samples = interpFunc(sampleArray, false);
@@ -829,7 +829,7 @@ namespace Autodesk.Geometry3D.Tests
                 samples.Zip(loopedSamples, (a, b) => {
                     Assert.That(compareFunc(a,b), funcName + " failure - " + samplesName + " non-looped points do not match.");
                     return true;
-                });
+                }).ToArray();
 
                 return true;
             }).All(b => b));
@@ -856,11 +856,10 @@ namespace Autodesk.Geometry3D.Tests
             float maxCoord
         )
         {
-            // The following condition applies because arcs require (minimally) three knots
-            // (four is not required to define each segment because segments share knots
-            // with neighbors i.e. a list of knots forms segments by overlapping sliding windows
-            // of dimensions [(SEGMENTS + 1), 1]).
-            int nKnots = Math.Max(2, (numSegments*2)-1);
+            // Each segment takes two knots, and segments share knots with neighbors i.e. a list
+            // of knots forms segments by overlapping sliding windows of dimensions
+            // [(SEGMENTS + 1), 1], so there is one segment type for each window.
+            int nKnots = Math.Max(2, numSegments + 1);
 
             var knots = RandomOperations.Array_of_Random_Vectors_in_Range(
                 seed,
