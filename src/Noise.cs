@@ -165,79 +165,80 @@ namespace Autodesk.Geometry3D
             return lerp( sx, u, v );
         }
         /// <summary>
-        /// Trilinear blend of gradient dot products at the 8 cell corners. bx[0..1] hold the x
-        /// cells, b the y cells, and bx[3..4] the z cells; t, sx and sy are the fade weights along
-        /// x, y and z.
+        /// Trilinear blend of gradient dot products at the 8 cell corners. bx, by and bz hold the
+        /// cells along x, y and z, and sx, sy and sz the fade weights.
         /// </summary>
         public static float Noise3( NoiseStruct initialSetup, Vector3 vector )
         {
             float[] vec = new float[3] { vector.X, vector.Y, vector.Z };
-            int[] bx = new int[5];
-            int[] b = new int[2];
-            float[] rx = new float[5];
-            float[] r = new float[2];
+            int[] bx = new int[2];
+            int[] by = new int[2];
+            int[] bz = new int[2];
+            float[] rx = new float[2];
+            float[] ry = new float[2];
+            float[] rz = new float[2];
             float t, sx, sy, sz;
 
             Setup( out t, vec, 0, out bx[0], out bx[1], out rx[0], out rx[1] );
-            Setup( out t, vec, 1, out b[0], out b[1], out r[0], out r[1] );
-            Setup( out t, vec, 2, out bx[3], out bx[4], out rx[3], out rx[4] );
+            Setup( out t, vec, 1, out by[0], out by[1], out ry[0], out ry[1] );
+            Setup( out t, vec, 2, out bz[0], out bz[1], out rz[0], out rz[1] );
 
             int i = initialSetup.p[bx[0]];
             int j = initialSetup.p[bx[1]];
-            int b00 = initialSetup.p[i + b[0]];
-            int b10 = initialSetup.p[j + b[0]];
-            int b01 = initialSetup.p[i + b[1]];
-            int b11 = initialSetup.p[j + b[1]];
+            int b00 = initialSetup.p[i + by[0]];
+            int b10 = initialSetup.p[j + by[0]];
+            int b01 = initialSetup.p[i + by[1]];
+            int b11 = initialSetup.p[j + by[1]];
 
-            t  = s_curve(rx[0]);
-            sx = s_curve(r[0]);
-            sy = s_curve(rx[3]);
+            sx = s_curve(rx[0]);
+            sy = s_curve(ry[0]);
+            sz = s_curve(rz[0]);
 
-            float q0, q1, q2, q3;
-            q0 = initialSetup.g3[b00 + bx[3], 0];
-            q1 = initialSetup.g3[b00 + bx[3], 1];
-            q2 = initialSetup.g3[b00 + bx[3], 2];
+            float q0, q1, q2;
+            q0 = initialSetup.g3[b00 + bz[0], 0];
+            q1 = initialSetup.g3[b00 + bz[0], 1];
+            q2 = initialSetup.g3[b00 + bz[0], 2];
 
-            float u = rx[0] * q0 + r[0] * q1 + rx[3] * q2;
-            q0 = initialSetup.g3[b10 + bx[3], 0];
-            q1 = initialSetup.g3[b10 + bx[3], 1];
-            q2 = initialSetup.g3[b10 + bx[3], 2];
-            float v = rx[1] * q0 + r[0] * q1 + rx[3] * q2;
-            float a = lerp(t, u, v);
+            float u = rx[0] * q0 + ry[0] * q1 + rz[0] * q2;
+            q0 = initialSetup.g3[b10 + bz[0], 0];
+            q1 = initialSetup.g3[b10 + bz[0], 1];
+            q2 = initialSetup.g3[b10 + bz[0], 2];
+            float v = rx[1] * q0 + ry[0] * q1 + rz[0] * q2;
+            float a = lerp(sx, u, v);
 
-            q0 = initialSetup.g3[b01 + bx[3], 0];
-            q1 = initialSetup.g3[b01 + bx[3], 1];
-            q2 = initialSetup.g3[b01 + bx[3], 2];
-            u = rx[0] * q0 + r[1] * q1 + rx[3] * q2;
-            q0 = initialSetup.g3[b11 + bx[3], 0];
-            q1 = initialSetup.g3[b11 + bx[3], 1];
-            q2 = initialSetup.g3[b11 + bx[3], 2];
-            v = rx[1] * q0 + r[1] * q1 + rx[3] * q2;
-            float c = lerp(t, u, v);
-            float b2 = lerp(sx, a, c);
+            q0 = initialSetup.g3[b01 + bz[0], 0];
+            q1 = initialSetup.g3[b01 + bz[0], 1];
+            q2 = initialSetup.g3[b01 + bz[0], 2];
+            u = rx[0] * q0 + ry[1] * q1 + rz[0] * q2;
+            q0 = initialSetup.g3[b11 + bz[0], 0];
+            q1 = initialSetup.g3[b11 + bz[0], 1];
+            q2 = initialSetup.g3[b11 + bz[0], 2];
+            v = rx[1] * q0 + ry[1] * q1 + rz[0] * q2;
+            float c = lerp(sx, u, v);
+            float b2 = lerp(sy, a, c);
 
-            q0 = initialSetup.g3[b00 + bx[4], 0];
-            q1 = initialSetup.g3[b00 + bx[4], 1];
-            q2 = initialSetup.g3[b00 + bx[4], 2];
-            u = rx[0] * q0 + r[0] * q1 + rx[4] * q2;
-            q0 = initialSetup.g3[b10 + bx[4], 0];
-            q1 = initialSetup.g3[b10 + bx[4], 1];
-            q2 = initialSetup.g3[b10 + bx[4], 2];
-            v = rx[1] * q0 + r[0] * q1 + rx[4] * q2;
-            a = lerp(t, u, v);
+            q0 = initialSetup.g3[b00 + bz[1], 0];
+            q1 = initialSetup.g3[b00 + bz[1], 1];
+            q2 = initialSetup.g3[b00 + bz[1], 2];
+            u = rx[0] * q0 + ry[0] * q1 + rz[1] * q2;
+            q0 = initialSetup.g3[b10 + bz[1], 0];
+            q1 = initialSetup.g3[b10 + bz[1], 1];
+            q2 = initialSetup.g3[b10 + bz[1], 2];
+            v = rx[1] * q0 + ry[0] * q1 + rz[1] * q2;
+            a = lerp(sx, u, v);
 
-            q0 = initialSetup.g3[b01 + bx[4], 0];
-            q1 = initialSetup.g3[b01 + bx[4], 1];
-            q2 = initialSetup.g3[b01 + bx[4], 2];
-            u = rx[0] * q0 + r[1] * q1 + rx[4] * q2;
-            q0 = initialSetup.g3[b11 + bx[4], 0];
-            q1 = initialSetup.g3[b11 + bx[4], 1];
-            q2 = initialSetup.g3[b11 + bx[4], 2];
-            v = rx[1] * q0 + r[1] * q1 + rx[4] * q2;
-            c = lerp(t, u, v);
-            float b3 = lerp(sx, a, c);
+            q0 = initialSetup.g3[b01 + bz[1], 0];
+            q1 = initialSetup.g3[b01 + bz[1], 1];
+            q2 = initialSetup.g3[b01 + bz[1], 2];
+            u = rx[0] * q0 + ry[1] * q1 + rz[1] * q2;
+            q0 = initialSetup.g3[b11 + bz[1], 0];
+            q1 = initialSetup.g3[b11 + bz[1], 1];
+            q2 = initialSetup.g3[b11 + bz[1], 2];
+            v = rx[1] * q0 + ry[1] * q1 + rz[1] * q2;
+            c = lerp(sx, u, v);
+            float b3 = lerp(sy, a, c);
 
-            return lerp(sy, b2, b3);
+            return lerp(sz, b2, b3);
         }
 
         /// <summary>
@@ -258,8 +259,7 @@ namespace Autodesk.Geometry3D
             public void Setup( double H, double lacunarity, double octaves )
             {
                 // 0 <= H <= 2
-                double octaves_clamp = 0d;
-                octaves_clamp = Microsoft.Xna.Framework.MathHelper.Clamp((float)octaves, 1.0F, 50.0F);
+                double octaves_clamp = Microsoft.Xna.Framework.MathHelper.Clamp((float)octaves, 1.0F, 50.0F);
                 H = Microsoft.Xna.Framework.MathHelper.Clamp((float)H, 0.0F, 2.0F);
                 double frequency = 1.0;
                 for ( int i = 0; i <= octaves_clamp; i++ )
@@ -285,7 +285,7 @@ namespace Autodesk.Geometry3D
                 value += Noise3(initialSetup, point) * setupData.Exponent_array[i];
                 point *= (float)lacunarity;
             }
-            double rem = (double)octaves - (int)(octaves);
+            double rem = octaves - (int)octaves;
             if (Math.Abs(rem) > 0.0000001)
             {
                 value += rem * Noise3(initialSetup, point) * setupData.Exponent_array[i];
@@ -378,27 +378,27 @@ namespace Autodesk.Geometry3D
        /// <summary>
        /// Packs three permuted bytes into bits 0, 9 and 18 to form a per-cell seed.
        /// </summary>
-       public static int SeedCell(NoiseStruct nosieStruct, Tuple<int, int, int> ip)
+       public static int SeedCell(NoiseStruct noiseStruct, Tuple<int, int, int> ip)
         {
-            return ((nosieStruct.p[ip.Item1 & Noise.BM] | (nosieStruct.p[ip.Item2 & Noise.BM] << 9) | (nosieStruct.p[ip.Item3 & Noise.BM] << 18)));
+            return ((noiseStruct.p[ip.Item1 & Noise.BM] | (noiseStruct.p[ip.Item2 & Noise.BM] << 9) | (noiseStruct.p[ip.Item3 & Noise.BM] << 18)));
         }
 
-        private static void InsertDist(float d, Vector3 g, int id, int i, int n, List<float> dist, List<bool> found, List<int> celIDs = null, List<Vector3> grads = null)
+        private static void InsertDist(float d, Vector3 g, int id, int i, int n, List<float> dist, List<bool> found, List<int> cellIDs = null, List<Vector3> grads = null)
         {
             int j = n - 1;
             while (j > i)
             {
                 dist[j] = dist[j - 1];
                 found[j] = found[j - 1];
-                if (celIDs != null)
-                    celIDs[j] = celIDs[j - 1];
+                if (cellIDs != null)
+                    cellIDs[j] = cellIDs[j - 1];
                 if (grads != null)
                     grads[j] = grads[j - 1];
                 j--;
             }
             dist[i] = d;
-            if (celIDs != null)
-                celIDs[i] = id;
+            if (cellIDs != null)
+                cellIDs[i] = id;
             if ( grads != null )
                 grads[j] = g;
         }
@@ -407,11 +407,11 @@ namespace Autodesk.Geometry3D
         /// Adds the feature points of cell ip to the first n slots of dist, kept in ascending
         /// order. Distances are squared.
         /// </summary>
-        public static void CellDistance(NoiseStruct noiseStruct, CellStruct cellStruct, Vector3 v, Tuple<int, int, int> ip, int n, List<float> dist, List<bool> found, List<int> celIDs = null, List<Vector3> grads = null)
+        public static void CellDistance(NoiseStruct noiseStruct, CellStruct cellStruct, Vector3 v, Tuple<int, int, int> ip, int n, List<float> dist, List<bool> found, List<int> cellIDs = null, List<Vector3> grads = null)
         {
-            float probSum;
+            float distSquared;
             int seed = SeedCell(noiseStruct, ip);
-            int index = Math.Abs(seed) % 10000;
+            int index = Math.Abs(seed) % CellStruct.RAND_TABLE_SIZE;
             int point_count = cellStruct.CellPointCount(cellStruct.Rand02(index));
             int offset = 1;
 
@@ -419,21 +419,21 @@ namespace Autodesk.Geometry3D
             {  // Compute point positions
                 float x, y, z;
                 // Restarts at the table start when the next three reads would pass the end.
-                if (index + offset + 3 > 10000)
+                if (index + offset + 3 > CellStruct.RAND_TABLE_SIZE)
                     index = 0;
                 z = cellStruct.Rand02(index + offset++) + (ip.Item3 - v.Z);
                 y = cellStruct.Rand02(index + offset++) + (ip.Item2 - v.Y);
                 x = cellStruct.Rand02(index + offset++) + (ip.Item1 - v.X);
 
                 Vector3 point = new Vector3(x, y, z);
-                probSum = point.X * point.X + point.Y * point.Y + point.Z * point.Z;
+                distSquared = point.X * point.X + point.Y * point.Y + point.Z * point.Z;
                 for (int j = 0; j < n; j++)
                 {  // Insert distance into list sorted in increasing order
                     if (found[j])
                     {
-                        if (probSum < dist[j])
+                        if (distSquared < dist[j])
                         {
-                            InsertDist(probSum, -point, seed + i, j, n, dist, found, celIDs, grads);
+                            InsertDist(distSquared, -point, seed + i, j, n, dist, found, cellIDs, grads);
                             break;
                         }
                         continue;
@@ -441,9 +441,9 @@ namespace Autodesk.Geometry3D
                     else
                     {
                         found[j] = true;
-                        dist[j] = probSum;
-                        if (celIDs != null)
-                            celIDs[j] = seed + i;
+                        dist[j] = distSquared;
+                        if (cellIDs != null)
+                            cellIDs[j] = seed + i;
                         if (grads == null)
                             break;
                         grads[j] = -point;
@@ -457,14 +457,14 @@ namespace Autodesk.Geometry3D
         /// Finds the n nearest feature points to v. Distances are squared, and n &lt;= 0 is treated
         /// as 1.
         /// </summary>
-        public static void CellFunction(NoiseStruct noiseStruct, CellStruct cellStruct, Vector3 v, int n, float gradSmooth, List<float> dist, List<int> celIDs = null, List<Vector3> grads = null)
+        public static void CellFunction(NoiseStruct noiseStruct, CellStruct cellStruct, Vector3 v, int n, float gradSmooth, List<float> dist, List<int> cellIDs = null, List<Vector3> grads = null)
         {
             if (n <= 0)
                 n = 1;
 
             int n_index = n - 1;
 
-            Tuple<int, int, int> tuple = new Tuple<int, int, int>((int)Math.Floor((double)v.X), (int)Math.Floor((double)v.Y), (int)Math.Floor((double)v.Z));
+            Tuple<int, int, int> cell = new Tuple<int, int, int>((int)Math.Floor(v.X), (int)Math.Floor(v.Y), (int)Math.Floor(v.Z));
 
             // Initialize n closest points
             List<bool> found = new List<bool>(20);
@@ -472,15 +472,15 @@ namespace Autodesk.Geometry3D
             {
                 found.Insert(index, false);
                 dist.Insert(index, 1e+30f);
-                if (celIDs != null)
-                    celIDs.Insert(index, 0);
+                if (cellIDs != null)
+                    cellIDs.Insert(index, 0);
                 if (grads != null)
                     grads.Insert(index, new Vector3(0f, 0f, 0f));
             }
 
-            float u = v.X - tuple.Item1;
-            float v1 = v.Y - tuple.Item2;
-            float w = v.Z - tuple.Item3;
+            float u = v.X - cell.Item1;
+            float v1 = v.Y - cell.Item2;
+            float w = v.Z - cell.Item3;
 
             // Entries 0 and 2 become squared distances from v to the lower and upper faces of its
             // cell; entry 1 is zero for the centre layer.
@@ -488,27 +488,27 @@ namespace Autodesk.Geometry3D
             var fvTerms = new List<float> { v1, 0.0F, 1.0F - v1 };
             var fwTerms = new List<float> { w, 0.0F, 1.0F - w };
 
-            fuTerms[0] = (float)(fuTerms[0] * fuTerms[0]);
-            fuTerms[2] = (float)(fuTerms[2] * fuTerms[2]);
+            fuTerms[0] = fuTerms[0] * fuTerms[0];
+            fuTerms[2] = fuTerms[2] * fuTerms[2];
 
-            fvTerms[0] = (float)(fvTerms[0] * fvTerms[0]);
-            fvTerms[2] = (float)(fvTerms[2] * fvTerms[2]);
+            fvTerms[0] = fvTerms[0] * fvTerms[0];
+            fvTerms[2] = fvTerms[2] * fvTerms[2];
 
-            fwTerms[0] = (float)(fwTerms[0] * fwTerms[0]);
-            fwTerms[2] = (float)(fwTerms[2] * fwTerms[2]);
+            fwTerms[0] = fwTerms[0] * fwTerms[0];
+            fwTerms[2] = fwTerms[2] * fwTerms[2];
 
             // first cell
-            Noise.CellDistance(noiseStruct, cellStruct, v, tuple, n, dist, found, celIDs, grads);
+            Noise.CellDistance(noiseStruct, cellStruct, v, cell, n, dist, found, cellIDs, grads);
 
-            int x = tuple.Item1 - 1;
-            int y = tuple.Item2 - 1;
-            int z = tuple.Item3 - 1;
+            int x = cell.Item1 - 1;
+            int y = cell.Item2 - 1;
+            int z = cell.Item3 - 1;
 
             // Visits the 26 neighbour cells. A neighbour is skipped when its minimum squared
             // distance already exceeds the current n-th nearest distance.
-            for (int addition_level = 0; addition_level < 3; addition_level++)
+            for (int level_x = 0; level_x < 3; level_x++)
             {
-                if (dist[n_index] > fuTerms[addition_level])
+                if (dist[n_index] > fuTerms[level_x])
                 {
                     for (int level_y = 0; level_y < 3; level_y++)
                     {
@@ -516,13 +516,13 @@ namespace Autodesk.Geometry3D
                         {
                             for (int level_z = 0; level_z < 3; level_z++)
                             {
-                                if (addition_level != 1 || level_y != 1 || level_z != 1)
+                                if (level_x != 1 || level_y != 1 || level_z != 1)
                                 {
-                                    if (dist[n_index] > fuTerms[addition_level] + fvTerms[level_y] + fwTerms[level_z])
+                                    if (dist[n_index] > fuTerms[level_x] + fvTerms[level_y] + fwTerms[level_z])
                                     {
                                         Tuple<int, int, int> ip = new Tuple<int, int, int>(x, y, z);
                                         // next cell distance
-                                        Noise.CellDistance(noiseStruct, cellStruct, v, ip, n, dist, found, celIDs, grads);
+                                        Noise.CellDistance(noiseStruct, cellStruct, v, ip, n, dist, found, cellIDs, grads);
                                         x = ip.Item1;
                                         y = ip.Item2;
                                         z = ip.Item3;
@@ -558,44 +558,44 @@ namespace Autodesk.Geometry3D
         /// divides its result by that same factor. A fractional iteration count adds a last, partly
         /// weighted octave.
         /// </summary>
-        public static void FractalCellFunction(NoiseStruct noiseStruct, CellStruct cellStruct, Vector3 v, float iterations, float lacunarity, int n, float gradSmooth, List<float> dist, List<int> celIDs = null, List<Vector3> grads = null)
+        public static void FractalCellFunction(NoiseStruct noiseStruct, CellStruct cellStruct, Vector3 v, float iterations, float lacunarity, int n, float gradSmooth, List<float> dist, List<int> cellIDs = null, List<Vector3> grads = null)
         {
             if (n <= 0)
                 n = 1;
-            if (iterations > 20.0)
-                iterations = 20f;
+            if (iterations > CellStruct.MAX_CELL_LEVELS)
+                iterations = CellStruct.MAX_CELL_LEVELS;
             if (iterations > 25.0)
                 iterations = 25f;
             List<float> distList = new List<float>(20);
             List<Vector3> gradList = new List<Vector3>(20);
-            int num1 = (int)iterations;
-            float num2 = lacunarity;
-            float num3 = iterations - num1;
-            CellFunction(noiseStruct, cellStruct, v, n, gradSmooth, dist, celIDs, grads);
-            for (int index1 = 1; index1 < num1; ++index1)
+            int wholeIterations = (int)iterations;
+            float scale = lacunarity;
+            float fraction = iterations - wholeIterations;
+            CellFunction(noiseStruct, cellStruct, v, n, gradSmooth, dist, cellIDs, grads);
+            for (int octave = 1; octave < wholeIterations; ++octave)
             {
-                Vector3 v1 = v * num2;
+                Vector3 scaledV = v * scale;
                 // Stops before coordinates grow past MAX_CELLULAR_INPUT, keeping Floor of each
                 // coordinate within int range.
-                if (Math.Abs(v1.X) > CellStruct.MAX_CELLULAR_INPUT || Math.Abs(v1.Y) > CellStruct.MAX_CELLULAR_INPUT || Math.Abs(v1.Z) > CellStruct.MAX_CELLULAR_INPUT)
+                if (Math.Abs(scaledV.X) > CellStruct.MAX_CELLULAR_INPUT || Math.Abs(scaledV.Y) > CellStruct.MAX_CELLULAR_INPUT || Math.Abs(scaledV.Z) > CellStruct.MAX_CELLULAR_INPUT)
                     break;
-                CellFunction(noiseStruct, cellStruct, v1, n, gradSmooth, distList, celIDs, grads != null ? gradList : null);
-                for (int index2 = 0; index2 < n; ++index2)
+                CellFunction(noiseStruct, cellStruct, scaledV, n, gradSmooth, distList, cellIDs, grads != null ? gradList : null);
+                for (int i = 0; i < n; ++i)
                 {
-                    dist[index2] += distList[index2] / num2;
+                    dist[i] += distList[i] / scale;
                     if (grads != null)
-                        grads[index2] += gradList[index2] / num2;
+                        grads[i] += gradList[i] / scale;
                 }
-                num2 *= lacunarity;
+                scale *= lacunarity;
             }
-            if ( num3 <= 0.0 )
+            if ( fraction <= 0.0 )
                 return;
-            CellFunction(noiseStruct, cellStruct, v * num2, n, gradSmooth, distList, celIDs, grads != null ? gradList : null);
+            CellFunction(noiseStruct, cellStruct, v * scale, n, gradSmooth, distList, cellIDs, grads != null ? gradList : null);
             for (int index = 0; index < n; ++index)
             {
-                dist[index] += num3 * distList[index] / num2;
+                dist[index] += fraction * distList[index] / scale;
                 if (grads != null)
-                    grads[index] += num3 * gradList[index] / num2;
+                    grads[index] += fraction * gradList[index] / scale;
             }
         }
     }

@@ -141,7 +141,7 @@ namespace Autodesk.Geometry3D
                 double octavesDouble = MathHelper.Clamp(octaves, 1, 50);
                 // The setup depends only on H, lacunarity and octaves, so it is built once and
                 // reused for every point.
-                setupData.Setup((double)H, lacunarity, octavesDouble);
+                setupData.Setup(H, lacunarity, octavesDouble);
                 return ImmutableArray.Select<Vector3, float>(points, p => (float)Autodesk.Geometry3D.Noise.fBm1(setupData, p, lacunarity, octavesDouble));
             }
 
@@ -193,11 +193,11 @@ namespace Autodesk.Geometry3D
                 // A frequency below 1 returns 0.
                 for (; frequency >= 1f; frequency /= 2f)
                 {
-                    Vector3 clampedVal;
-                    clampedVal.X = frequency * point.X;
-                    clampedVal.Y = frequency * point.Y;
-                    clampedVal.Z = frequency * point.Z;
-                    ret += Math.Abs(Autodesk.Geometry3D.Noise.Noise3(Autodesk.Geometry3D.Noise.GetNoiseSetup(), clampedVal)) / frequency;
+                    Vector3 scaledPoint;
+                    scaledPoint.X = frequency * point.X;
+                    scaledPoint.Y = frequency * point.Y;
+                    scaledPoint.Z = frequency * point.Z;
+                    ret += Math.Abs(Autodesk.Geometry3D.Noise.Noise3(Autodesk.Geometry3D.Noise.GetNoiseSetup(), scaledPoint)) / frequency;
                 }
 
                 return ret;
