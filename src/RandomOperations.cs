@@ -44,7 +44,7 @@ namespace Autodesk.Geometry3D
         public static int Random_Integer_in_Range(int seed, int index, int min, int max)
         {
             // Floor of a lerp, so max is produced only when the float is exactly 1.
-            return (int)System.Math.Floor(Random_Float_in_Range(seed, index, (float)min, (float)max));
+            return (int)System.Math.Floor(Random_Float_in_Range(seed, index, min, max));
         }
 
         /// <summary>

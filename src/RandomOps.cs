@@ -153,20 +153,20 @@ namespace Autodesk.Geometry3D
 
             public static Autodesk.Sequences.IArray<T> Shuffle_Array<T>(int seed, Autodesk.Sequences.IArray<T> array)
             {
-                var ray = ImmutableArray.ToArray(array);
+                var items = ImmutableArray.ToArray(array);
                 
                 // Fisher-Yates from the end, with each step drawing index i of the seed's series.
                 // The pick is from [0,i], so every order can come out; the draw is i + 1 only when
                 // the float is exactly 1, and that is kept at i.
-                for (int i = ray.Length - 1; i > 0; i--)
+                for (int i = items.Length - 1; i > 0; i--)
                 {
                     var pick = Math.Min(Random_Integer_in_Range(seed, i, 0, i + 1), i);
-                    var temp = ray[pick];
-                    ray[pick] = ray[i];
-                    ray[i] = temp;
+                    var temp = items[pick];
+                    items[pick] = items[i];
+                    items[i] = temp;
                 }
 
-                return ImmutableArray.ToIArray(ray);
+                return ImmutableArray.ToIArray(items);
             }
 
             /// <summary>

@@ -43,7 +43,7 @@ namespace Autodesk.Geometry3D.Util
         public static float GetFloat(ulong i, ulong seed)
         {
             // Divides by ulong.MaxValue, so the result lies in 0..1 inclusive.
-            return (float)((double)GetUInt64(i, seed) / (double)18446744073709551615UL);
+            return (float)((double)GetUInt64(i, seed) / ulong.MaxValue);
         }
     }
 }
