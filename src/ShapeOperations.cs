@@ -126,8 +126,8 @@ namespace Autodesk.Geometry3D
                     default:
                         // With no tangent data the controls sit on the knots, so the segment is
                         // sampled as a Bezier with zero-length handles.
-                        var controlA = knotA + (tangents.IsEmpty() || tangent_indices.IsEmpty() ? new Vector3(0, 0, 0) : tangents[(int)tangent_indices[start_index]]);
-                        var controlB = knotB + (tangents.IsEmpty() || tangent_indices.IsEmpty() ? new Vector3(0, 0, 0) : tangents[(int)tangent_indices[end_index]]);
+                        var controlA = knotA + (tangents.IsEmpty() || tangent_indices.IsEmpty() ? new Vector3(0, 0, 0) : tangents[tangent_indices[start_index]]);
+                        var controlB = knotB + (tangents.IsEmpty() || tangent_indices.IsEmpty() ? new Vector3(0, 0, 0) : tangents[tangent_indices[end_index]]);
                         var resultBezier = new[] { knotA, controlA, controlB, knotB };
                         return resultBezier.ToIArray();
                 }
@@ -223,12 +223,12 @@ namespace Autodesk.Geometry3D
             var result = new List<Matrix>().ToIArray();
             if (baseSpline.IsEmpty || guideSpline.IsEmpty || samples.Count == 0) return result;
 
-            var transforms = Points_and_Tangents_on_Spline(baseSpline, samples, loop, stepSize, forwardSteps, backwardSteps);
+            var pointsAndTangents = Points_and_Tangents_on_Spline(baseSpline, samples, loop, stepSize, forwardSteps, backwardSteps);
             // The same sample positions are used on the guide curve, so each base point is paired
             // with the guide point at the same parameter.
             var guidePoints = Points_on_Spline(guideSpline, samples, loop);
 
-            return transforms.ParallelZip(guidePoints, (pt, g) =>
+            return pointsAndTangents.ParallelZip(guidePoints, (pt, g) =>
             {
                 var point = pt.Item1;
                 var tangent = pt.Item2;

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Autodesk.Geometry3D {
 	/// <summary>
-	/// Catenation of polyline segments, where the endpoints of the segements can be shared among multiple
+	/// Catenation of polyline segments, where the endpoints of the segments can be shared among multiple
 	/// polylines without having to be duplicated in vertex buffers.
 	/// 
 	/// For 3D splines (3 dimensional vertex locations), TangentsChannelName stores tangents, 
@@ -243,11 +243,11 @@ namespace Autodesk.Geometry3D {
 		private void SetUpSplineData (IArray<Vector3> verticesBuffer, IArray<int> segmentVertexIndices, IArray<Vector3> tangentBuffer, IArray<int> segmentTangentIndices, IArray<int> segmentTypes) {
 			int numSegs = segmentVertexIndices.Count / 2;
 
-			var eightTrisIdxs = new List<int> (numSegs * 3);
+			var topologyIndices = new List<int> (numSegs * 3);
 			for (int i = 0; i < numSegs; i++) {
-				eightTrisIdxs.Add (segmentVertexIndices [i * 2]);
-				eightTrisIdxs.Add (segmentVertexIndices [i * 2 + 1]);
-				eightTrisIdxs.Add (segmentVertexIndices [i * 2]);
+				topologyIndices.Add (segmentVertexIndices [i * 2]);
+				topologyIndices.Add (segmentVertexIndices [i * 2 + 1]);
+				topologyIndices.Add (segmentVertexIndices [i * 2]);
 			}
 
 			var channels = new List<MeshData.BaseChannel> ();
@@ -273,7 +273,7 @@ namespace Autodesk.Geometry3D {
 			}
 			// Segments are kept in a triangle mesh: "Topology" holds a triple (a, b, a) per
 			// segment; the third slot repeats the segment's own start as padding.
-			var triMeshData = new MeshData (MeshData.CreateIndirectChannel ("Topology", MeshData.ChannelType.FaceVertex, verticesBuffer, eightTrisIdxs.ToIArray ()), 0, channels.ToArray ());
+			var triMeshData = new MeshData (MeshData.CreateIndirectChannel (MeshData.TopologyChannelName, MeshData.ChannelType.FaceVertex, verticesBuffer, topologyIndices.ToIArray ()), 0, channels.ToArray ());
 			this.splineData = new TriMesh (triMeshData);
 		}
 
@@ -353,7 +353,7 @@ namespace Autodesk.Geometry3D {
                 var prevLength = curLength - dist;
                 // A zero-length segment makes this a division by zero.
                 var l = (targetLength - prevLength) / (curLength - prevLength);
-                return Vector3.Lerp(ppair[0], ppair[1], (float)l);
+                return Vector3.Lerp(ppair[0], ppair[1], l);
             };
         }
         private static readonly Func<float, Vector3> DEFAULT_INTERPOLATION_FUNC = f => new Vector3(0.0f, 0.0f, 0.0f);

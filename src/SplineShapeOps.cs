@@ -186,9 +186,9 @@ namespace Autodesk.Geometry3D
             [Description("Given an array of sampling values between 0.0 (inclusive) and 1.0 (inclusive), returns the corresponding points along the given spline. If the spline contains sub-splines, the first sub-spline will be sampled. If loop is set to True, sampling values less than 0.0 and greater than 1.0 will loop around.")]
             public static IArray<Vector3> Points_on_Spline(Spline spline, IArray<float> samples, bool loop)
             {
-                var arrayType = ImmutableArray.ToIArray(new List<Vector3>());
+                var empty = ImmutableArray.ToIArray(new List<Vector3>());
                 // An empty spline or an empty sample list returns an empty array.
-                if (Spline_Is_Empty(spline) || samples.Count == 0) return arrayType;
+                if (Spline_Is_Empty(spline) || samples.Count == 0) return empty;
 
                 // Samples are wrapped or clamped into [0,1] before evaluation.
                 var validSamples = ImmutableArray.Select(samples, x => Loop_Float(x, loop));
@@ -200,8 +200,8 @@ namespace Autodesk.Geometry3D
             [Description("Given an array of sampling values between 0.0 (inclusive) and 1.0 (inclusive), returns pairs corresponding to points and their tangents along the given spline. Item 1 of each pair represents the point on the spline. Item 2 of each pair represents the normalized tangent on the spline. If the spline contains sub-splines, the first sub-spline will be sampled. Setting loop to True will ensure the tangent at the end of the spline will point towards the start of the spline. Otherwise, setting loop to False will ensure the tangent at the end of the spline will point in the same direction as the tangent before it. For consistent results, ensure the spline contains either all bezier points, or all linear points. A mix of linear and bezier points may yield inaccurate results.")]
             public static IArray<Tuple<Vector3, Vector3>> Points_and_Tangents_on_Spline(Spline spline, IArray<float> samples, bool loop, float stepSize, int forwardSteps, int backwardSteps)
             {
-                var arrayType = ImmutableArray.ToIArray(new List<Tuple<Vector3, Vector3>>());
-                if (Spline_Is_Empty(spline) || samples.Count == 0) return arrayType;
+                var empty = ImmutableArray.ToIArray(new List<Tuple<Vector3, Vector3>>());
+                if (Spline_Is_Empty(spline) || samples.Count == 0) return empty;
 
                 // Negative step counts are read as their magnitude.
                 forwardSteps = Math.Abs(forwardSteps);
@@ -219,22 +219,22 @@ namespace Autodesk.Geometry3D
                     var point = iFunc(amt);
 
                     // create a new points based on the step size and forwardSteps
-                    var getBackward = Enumerable.Range(1, backwardSteps)
+                    var backwardOffsets = Enumerable.Range(1, backwardSteps)
                         .Select(i => iFunc(Loop_Float(amt - i * stepSize, isClosed)))
                         .Select(t => point - t);
 
-                    var getForward = Enumerable.Range(1, forwardSteps)
+                    var forwardOffsets = Enumerable.Range(1, forwardSteps)
                         .Select(i => iFunc(Loop_Float(amt + i * stepSize, isClosed)))
                         .Select(t => t - point);
 
-                    var elementSource = getBackward.Concat(getForward)
+                    var directions = backwardOffsets.Concat(forwardOffsets)
                                             .Where(t => t.Length() > VECTOR_LENGTH_TOLERANCE)
                                             .Select(Vector3.Normalize).ToList();
 
                     // If no offset is usable, for example with zero steps or a zero stepSize, the
                     // tangent is the zero vector.
-                    var tan = (elementSource.Count == 0) ? new Vector3(0, 0, 0) :
-                        Vector3.Normalize(elementSource.Aggregate((a, b) => a + b) / elementSource.Count);
+                    var tan = (directions.Count == 0) ? new Vector3(0, 0, 0) :
+                        Vector3.Normalize(directions.Aggregate((a, b) => a + b) / directions.Count);
 
                     return new Tuple<Vector3, Vector3>(point, tan);
                 });
@@ -243,19 +243,19 @@ namespace Autodesk.Geometry3D
             [Description("Given an array of values between 0.0 (inclusive) and 1.0 (inclusive), returns the interpolated transforms along the spline. If the spline contains sub-splines, the first sub-spline will be sampled. The Y axis of each transform will point along the tangent direction of the spline. The upVector denotes the direction towards which the returned transforms will point in Z. Setting loop to True will ensure the orientation at the end of the spline will point towards the start of the spline. Otherwise, setting loop to False will ensure the orientation at the end of the spline will point in the same direction as the tangent before it. For consistent results, ensure the spline contains either all bezier points, or all linear points. A mix of linear and bezier points may yield inaccurate results.")]
             public static IArray<Matrix> Transforms_on_Spline(Spline spline, IArray<float> samples, bool loop, float stepSize, int forwardSteps, int backwardSteps, Vector3 up)
             {
-                var arrayType = ImmutableArray.ToIArray(new List<Matrix>());
-                if (Spline_Is_Empty(spline) || samples.Count == 0) return arrayType;
+                var empty = ImmutableArray.ToIArray(new List<Matrix>());
+                if (Spline_Is_Empty(spline) || samples.Count == 0) return empty;
                
                 var sampleInfos = Points_and_Tangents_on_Spline(spline, samples, loop, stepSize, forwardSteps, backwardSteps);
 
                 return ViperPrimitiveOps.ArrayOps.ParallelMap(sampleInfos, t =>
                 {
                     var point = t.Item1;
-                    var imf = t.Item2;
+                    var tangent = t.Item2;
 
                     // Y (index 2) follows the tangent exactly, and Z (index 3) is bent toward up.
                     // If up is parallel to the tangent, the matrix rows become NaN.
-                    var mat = MatrixOps.Matrix_from_Primary_and_Bias(2, imf, 3, up);
+                    var mat = MatrixOps.Matrix_from_Primary_and_Bias(2, tangent, 3, up);
                     mat = MatrixOps.SetMatrixTranslation(mat, point);
                     return mat;
                 });
@@ -264,16 +264,16 @@ namespace Autodesk.Geometry3D
             [Description("Given an array of values between 0.0 (inclusive) and 1.0 (inclusive), returns the interpolated transforms along the given baseSpline. If the spline contains sub-splines, the first sub-spline will be sampled. The Y axis of each transform will point along the tangent direction of the baseSpline. The guideSpline determines the direction of the Z axis of each sampled transform, relative to the sample's position on the baseSpline. Setting loop to True will ensure the orientation at the end of the spline will point towards the start of the spline. Otherwise, setting loop to False will ensure the orientation at the end of the spline will point in the same direction as the tangent before it. For consistent results, ensure the splines contain either all bezier points, or all linear points. A mix of linear and bezier points may yield inaccurate results.")]
             public static IArray<Matrix> Transforms_on_Spline_with_Guide(Spline baseSpline, Spline guideSpline, IArray<float> samples, bool loop, float stepSize, int forwardSteps, int backwardSteps)
             {
-                var arrayType = ImmutableArray.ToIArray(new List<Matrix>());
-                if (Spline_Is_Empty(baseSpline) || Spline_Is_Empty(guideSpline) || samples.Count == 0) return arrayType;
+                var empty = ImmutableArray.ToIArray(new List<Matrix>());
+                if (Spline_Is_Empty(baseSpline) || Spline_Is_Empty(guideSpline) || samples.Count == 0) return empty;
 
                 // this ensures that the two arrays are precisely the same.
                 var ptsTans = Points_and_Tangents_on_Spline(baseSpline, samples, loop, stepSize, forwardSteps, backwardSteps);
-                var getGuidePoints = Points_on_Spline(guideSpline, samples, loop);
+                var guidePoints = Points_on_Spline(guideSpline, samples, loop);
 
-                return ViperPrimitiveOps.ArrayOps.ParallelCombine(ptsTans, getGuidePoints, (pt, g) => {
+                return ViperPrimitiveOps.ArrayOps.ParallelCombine(ptsTans, guidePoints, (pt, g) => {
                     var point = pt.Item1;
-                    var imf = pt.Item2;
+                    var tangent = pt.Item2;
 
                     // The Z direction is set by the offset from the base point to the guide point
                     // at the same parameter.
@@ -281,7 +281,7 @@ namespace Autodesk.Geometry3D
                     if (guideVector.Length() >= TOLERANCE) guideVector.Normalize();
                     else guideVector = VectorOps.ZAxis();
 
-                    var mat = MatrixOps.Matrix_from_Primary_and_Bias(2, imf, 3, guideVector);
+                    var mat = MatrixOps.Matrix_from_Primary_and_Bias(2, tangent, 3, guideVector);
                     mat = MatrixOps.SetMatrixTranslation(mat, point);
                     return mat;
                 });
