@@ -56,7 +56,7 @@ namespace Autodesk.Geometry3D
         public TriMesh Triangulate()
         {
             // Quad (a,b,c,d) becomes triangles (a,b,c) and (a,c,d), which share the diagonal a-c.
-            return new TriMesh(Points, (Indices).Group(4).Select(xs => ImmutableArray.Create(xs[0], xs[1], xs[2], xs[0], xs[2], xs[3])).Flatten());
+            return new TriMesh(Points, Indices.Group(4).Select(xs => ImmutableArray.Create(xs[0], xs[1], xs[2], xs[0], xs[2], xs[3])).Flatten());
         }
 
         /// <summary>

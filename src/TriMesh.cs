@@ -150,7 +150,7 @@ namespace Autodesk.Geometry3D
             : this(vertexBuffer, indexBuffer)
         {
             // Concatenate extra channels in data with channels contained in mesh
-            MeshData = new MeshData(CreateIndirectChannel("Topology", ChannelType.FaceVertex, vertexBuffer, indexBuffer), data.SubObjectLevel, data.Channels.Values.ToArray());
+            MeshData = new MeshData(CreateIndirectChannel(TopologyChannelName, ChannelType.FaceVertex, vertexBuffer, indexBuffer), data.SubObjectLevel, data.Channels.Values.ToArray());
         }
 
         /// <summary>
@@ -234,7 +234,7 @@ namespace Autodesk.Geometry3D
             {
                 // A stored "Vertex normal" channel always takes priority over the computed
                 // normals, even when it is out of date.
-                IndirectChannel<Vector3> vertexNormalChannel = MeshData.GetChannel("Vertex normal") as IndirectChannel<Vector3>;
+                IndirectChannel<Vector3> vertexNormalChannel = MeshData.GetChannel(VertexNormalsChannelName) as IndirectChannel<Vector3>;
                 if (vertexNormalChannel != null)
                 {
                     return vertexNormalChannel.Data;
@@ -262,7 +262,7 @@ namespace Autodesk.Geometry3D
                     // zero vector would give NaN components.
                     if (normals[vi] != Vector3.Zero) normals[vi] = Vector3.Normalize(normals[vi]);
                 }
-                vertexNormalChannel = CreateIndirectChannel("Vertex normal", ChannelType.FaceVertex, normals.ToIArray(), Indices);
+                vertexNormalChannel = CreateIndirectChannel(VertexNormalsChannelName, ChannelType.FaceVertex, normals.ToIArray(), Indices);
                 // The computed normals are appended as a channel so the next call returns them
                 // through the branch above without recomputing.
                 MeshData = MeshData.AppendChannels(vertexNormalChannel);
@@ -343,13 +343,13 @@ namespace Autodesk.Geometry3D
                         // Faces listed under at least two of this face's three vertices share two
                         // vertices with it, which for triangles means they share an edge; faces
                         // touching at one corner are left out.
-                        var face = Enumerable.Concat(Enumerable.Concat(GetFacesFromVertexIndex(Indices[index]).ToList(), GetFacesFromVertexIndex(Indices[index + 1]).ToList()).ToList(), GetFacesFromVertexIndex(Indices[index + 2]).ToList()).ToList()
+                        var neighborFaces = Enumerable.Concat(Enumerable.Concat(GetFacesFromVertexIndex(Indices[index]).ToList(), GetFacesFromVertexIndex(Indices[index + 1]).ToList()).ToList(), GetFacesFromVertexIndex(Indices[index + 2]).ToList()).ToList()
                             .GroupBy(x => x).Where(group => group.Count() > 1).Select(group => group.Key).ToList();
 
                         // The face itself shows up under all three of its vertices, so it is
                         // removed from its own neighbour list.
-                        face.Remove(currentFace);
-                        foreach (var neighborFace in face)
+                        neighborFaces.Remove(currentFace);
+                        foreach (var neighborFace in neighborFaces)
                         {
                             if (faceSubObject[neighborFace] == -1)
                             {
@@ -445,7 +445,7 @@ namespace Autodesk.Geometry3D
         }
 
         /// <summary>
-        /// Combine a seqeuence of tri meshes into one tri mesh.
+        /// Combine a sequence of tri meshes into one tri mesh.
         /// </summary>
         /// <param name="meshes">The ordered sequence of meshes to combine into one</param>
         public static TriMesh Combine(IArray<TriMesh> meshes)
@@ -546,26 +546,26 @@ namespace Autodesk.Geometry3D
                 var oldVertIdToNew = oldVertIdsToNew[subObject];
                 var oldFaceIdToNew = oldFaceIdsToNew[subObject];
                 var oldIndIdToNew = oldIndIdsToNew[subObject];
-                var index = mesh.Indices;
+                var indices = mesh.Indices;
                 var vertices = mesh.Vertices;
                 for (int j = i * 3; j <= i * 3 + 2; j++)
                 {
                     // A vertex is copied into an element only the first time one of its faces is
                     // seen, so faces of one element share vertices instead of cloning them. A
                     // vertex used by faces of two elements is copied once into each.
-                    if (!oldVertIdToNew.ContainsKey(index[j]))
+                    if (!oldVertIdToNew.ContainsKey(indices[j]))
                     {
-                        vertBuffer.Add(vertices[index[j]]);
-                        oldVertIdToNew.Add(index[j], vertBuffer.Count - 1);
+                        vertBuffer.Add(vertices[indices[j]]);
+                        oldVertIdToNew.Add(indices[j], vertBuffer.Count - 1);
                     }
                 }
                 //Add Face
                 oldFaceIdToNew.Add(i);
 
                 //Add Fidx
-                faceIndices.Add(oldVertIdToNew[index[i * 3]]);
-                faceIndices.Add(oldVertIdToNew[index[i * 3 + 1]]);
-                faceIndices.Add(oldVertIdToNew[index[i * 3 + 2]]);
+                faceIndices.Add(oldVertIdToNew[indices[i * 3]]);
+                faceIndices.Add(oldVertIdToNew[indices[i * 3 + 1]]);
+                faceIndices.Add(oldVertIdToNew[indices[i * 3 + 2]]);
 
                 oldIndIdToNew.Add(i * 3);
                 oldIndIdToNew.Add(i * 3 + 1);
@@ -583,8 +583,8 @@ namespace Autodesk.Geometry3D
                     // original corner positions. Any other channel type is carried over unchanged.
                     if (oldFaceIdsToNew.ContainsKey(subObject) && kvp.Value.ChannelType == ChannelType.Face)
                     {
-                        BaseChannel remappedChanel = kvp.Value.Remap(oldFaceIdsToNew[subObject].ToIArray());
-                        newChannels.Add(remappedChanel);
+                        BaseChannel remappedChannel = kvp.Value.Remap(oldFaceIdsToNew[subObject].ToIArray());
+                        newChannels.Add(remappedChannel);
                     }
                     else if (oldVertIdsToNew.ContainsKey(subObject) && kvp.Value.ChannelType == ChannelType.Vertex)
                     {
@@ -592,13 +592,13 @@ namespace Autodesk.Geometry3D
                         // order vertices were added to vertBuffer; the remap depends on the
                         // dictionary listing keys in insertion order, which holds here because
                         // entries are only added.
-                        BaseChannel remappedChanel = kvp.Value.Remap(oldVertIdsToNew[subObject].Keys.ToIArray());
-                        newChannels.Add(remappedChanel);
+                        BaseChannel remappedChannel = kvp.Value.Remap(oldVertIdsToNew[subObject].Keys.ToIArray());
+                        newChannels.Add(remappedChannel);
                     }
                     else if (oldIndIdsToNew.ContainsKey(subObject) && (kvp.Value.ChannelType == ChannelType.FaceVertex || kvp.Value.ChannelType == ChannelType.FaceEdge || kvp.Value.ChannelType == ChannelType.Unknown))
                     {
-                        BaseChannel remappedChanel = kvp.Value.Remap(oldIndIdsToNew[subObject].ToIArray());
-                        newChannels.Add(remappedChanel);
+                        BaseChannel remappedChannel = kvp.Value.Remap(oldIndIdsToNew[subObject].ToIArray());
+                        newChannels.Add(remappedChannel);
                     }
                     else
                     {

@@ -311,7 +311,7 @@ namespace Autodesk.Geometry3D
  
                 int nFaces = FaceCount(mesh);
  
-                List<Tuple<Matrix,BoundingSphere>> Samples = new List<Tuple<Matrix, BoundingSphere>>();
+                List<Tuple<Matrix,BoundingSphere>> samples = new List<Tuple<Matrix, BoundingSphere>>();
                 
                 // Running totals of face areas, so a uniform draw across the last total picks each
                 // face with probability proportional to its area; areas [1,3,2] give sums [1,4,6].
@@ -347,11 +347,11 @@ namespace Autodesk.Geometry3D
                     BoundingSphere sphere = BoundingSphereOps.Sphere(bary,radius);
                     // Each candidate is tested against every kept sample, so the loop costs
                     // O(iterations × kept samples).
-                    if (!Samples.Any(mb => sphere.Intersects(mb.Item2)))
-                        Samples.Add(new Tuple<Matrix, BoundingSphere>(m, sphere));
+                    if (!samples.Any(mb => sphere.Intersects(mb.Item2)))
+                        samples.Add(new Tuple<Matrix, BoundingSphere>(m, sphere));
                 }
                
-                return ImmutableArray.ToIArray(Samples.Select(mb => mb.Item1));
+                return ImmutableArray.ToIArray(samples.Select(mb => mb.Item1));
             }
         }
     }

@@ -108,22 +108,22 @@ namespace Autodesk.Geometry3D
                 bool planePredicate = false;
                 bool negativePredicate = false;
 
-                for(int dimId = 0; dimId < 3; ++dimId)
+                for(int vtxId = 0; vtxId < 3; ++vtxId)
                 {
-                    if(this.verticesPlaneDistance[this.indices[3 * faceId + dimId]] > 0)
+                    if(this.verticesPlaneDistance[this.indices[3 * faceId + vtxId]] > 0)
                     {
                         positivePredicate = true;
-                        faceState[dimId] = VertexPlaneRelativePosition.PositiveSide;
+                        faceState[vtxId] = VertexPlaneRelativePosition.PositiveSide;
                     }
-                    else if(this.verticesPlaneDistance[this.indices[3 * faceId + dimId]] < 0)
+                    else if(this.verticesPlaneDistance[this.indices[3 * faceId + vtxId]] < 0)
                     {
                         negativePredicate = true;
-                        faceState[dimId] = VertexPlaneRelativePosition.NegativeSide;
+                        faceState[vtxId] = VertexPlaneRelativePosition.NegativeSide;
                     }
                     else
                     {
                         planePredicate = true;
-                        faceState[dimId] = VertexPlaneRelativePosition.OnPlane;
+                        faceState[vtxId] = VertexPlaneRelativePosition.OnPlane;
                     }
                 }
 
@@ -228,7 +228,6 @@ namespace Autodesk.Geometry3D
             {
                 this.positions.Add(intersectionPoint.Value);
                 int newVertexId = this.positions.Count - 1;
-                int newTriId = newFaceId;
 
                 // Swaps the original face's previous vertex for the crossing point, so the
                 // original face keeps only the next vertex's side. The appended triangle (crossing
@@ -243,12 +242,12 @@ namespace Autodesk.Geometry3D
                 if(faceState[(offsetToVertexOnPlane+1) % 3] == VertexPlaneRelativePosition.NegativeSide)
                 {
                     this.negativePart.Add(faceState.FaceId);
-                    this.positivePart.Add(newTriId);
+                    this.positivePart.Add(newFaceId);
                 }
                 else
                 {
                     this.positivePart.Add(faceState.FaceId);
-                    this.negativePart.Add(newTriId);
+                    this.negativePart.Add(newFaceId);
                 }                
             }
         }
@@ -284,7 +283,7 @@ namespace Autodesk.Geometry3D
         /// points. The rest becomes a quad split into two appended triangles. newFacesIds stays
         /// null if the vertex is not found or either intersection fails.
         /// </summary>
-        private void OnTwoPointsIntersectionPointeOnSide(FacePlaneIntersectionState faceState, VertexPlaneRelativePosition vrtxRelativePosition, Face3 face, out List<int> newFacesIds)
+        private void OnTwoPointsIntersectionPointOnSide(FacePlaneIntersectionState faceState, VertexPlaneRelativePosition vrtxRelativePosition, Face3 face, out List<int> newFacesIds)
         {
             newFacesIds = null;
 
@@ -314,8 +313,6 @@ namespace Autodesk.Geometry3D
             {
                 case 0:
                 {
-                    Line lineToIntersect1 = face.AB;
-                    Line lineToIntersect2 = face.CA;
                     idToUpdateWithIntersection1 = 1;
                     idToUpdateWithIntersection2 = 2;
                     neighbourVertex1Id = this.indices[3 * faceState.FaceId + 1];
@@ -326,8 +323,6 @@ namespace Autodesk.Geometry3D
                 }
                 case 1:
                 {
-                    Line lineToIntersect1 = face.BC;
-                    Line lineToIntersect2 = face.AB;
                     idToUpdateWithIntersection1 = 2;
                     idToUpdateWithIntersection2 = 0;
                     neighbourVertex1Id = this.indices[3 * faceState.FaceId + 2];
@@ -338,8 +333,6 @@ namespace Autodesk.Geometry3D
                 }
                 case 2:
                 {
-                    Line lineToIntersect1 = face.CA;
-                    Line lineToIntersect2 = face.BC;
                     idToUpdateWithIntersection1 = 0;
                     idToUpdateWithIntersection2 = 1;
                     neighbourVertex1Id = this.indices[3 * faceState.FaceId];
@@ -402,7 +395,7 @@ namespace Autodesk.Geometry3D
             {
                 case 1:// only one vtx on positive side
                 {
-                    this.OnTwoPointsIntersectionPointeOnSide(faceState, VertexPlaneRelativePosition.PositiveSide, face, out facesIds);
+                    this.OnTwoPointsIntersectionPointOnSide(faceState, VertexPlaneRelativePosition.PositiveSide, face, out facesIds);
                     if(facesIds != null)
                     {
                         this.positivePart.Add(faceState.FaceId);
@@ -412,7 +405,7 @@ namespace Autodesk.Geometry3D
                 }
                 case 2:// only 1 vtx on negative side
                 {
-                    this.OnTwoPointsIntersectionPointeOnSide(faceState, VertexPlaneRelativePosition.NegativeSide, face, out facesIds);
+                    this.OnTwoPointsIntersectionPointOnSide(faceState, VertexPlaneRelativePosition.NegativeSide, face, out facesIds);
                     if(facesIds != null)
                     {
                         this.negativePart.Add(faceState.FaceId);
@@ -501,13 +494,13 @@ namespace Autodesk.Geometry3D
             List<Vector3> resultPositionsOnPositiveSide;
 
             List<int> resultIndicesOnNegativeSide;
-            List<Vector3> resultPositionsOnNegativeSde;
+            List<Vector3> resultPositionsOnNegativeSide;
 
             this.UpdateIndicesAndPositions(positivePart, out resultIndicesOnPositiveSide, out resultPositionsOnPositiveSide);
-            this.UpdateIndicesAndPositions(negativePart, out resultIndicesOnNegativeSide, out resultPositionsOnNegativeSde);
+            this.UpdateIndicesAndPositions(negativePart, out resultIndicesOnNegativeSide, out resultPositionsOnNegativeSide);
             
             positiveSideMesh = new TriMesh(ImmutableArray.ToIArray(resultPositionsOnPositiveSide), ImmutableArray.ToIArray(resultIndicesOnPositiveSide));
-            negativeSideMesh = new TriMesh(ImmutableArray.ToIArray(resultPositionsOnNegativeSde), ImmutableArray.ToIArray(resultIndicesOnNegativeSide));
+            negativeSideMesh = new TriMesh(ImmutableArray.ToIArray(resultPositionsOnNegativeSide), ImmutableArray.ToIArray(resultIndicesOnNegativeSide));
 
             return true;
         }

@@ -156,9 +156,9 @@ namespace Autodesk.Geometry3D
             int facesCount = inputMesh.NumFaces;
             for(int i=0; i< facesCount; ++i)
             {
-                for(int dimId = 0; dimId < 3; ++dimId)
+                for(int localVtxId = 0; localVtxId < 3; ++localVtxId)
                 {
-                    this.mVertexDataContainer[this.mIndices[3 * i + dimId]].FacesList.Add(new FaceVertexId(i, dimId));
+                    this.mVertexDataContainer[this.mIndices[3 * i + localVtxId]].FacesList.Add(new FaceVertexId(i, localVtxId));
                 }
             }
         }

@@ -39,9 +39,9 @@ namespace Autodesk.Geometry3D.Tests
         {
             // One default vertex and three zero indices form a single degenerate face whose three
             // corners all refer to vertex 0.
-            var array1 = ImmutableArray.ToIArray(new Vector3[1]);
-            IArray<int> array2 = ImmutableArray.ToIArray(new int[3]);
-            var mesh = new TriMesh(array1, array2);
+            var vertices = ImmutableArray.ToIArray(new Vector3[1]);
+            IArray<int> indices = ImmutableArray.ToIArray(new int[3]);
+            var mesh = new TriMesh(vertices, indices);
             // Edges are counted per face corner, so a degenerate face still yields three edges.
             Assert.AreEqual(3, mesh.NumEdges);
             Assert.AreEqual(1, mesh.NumFaces);
@@ -56,9 +56,9 @@ namespace Autodesk.Geometry3D.Tests
         [Test]
         public void TestMeshFailure2()
         {
-            var array1 = new Vector3[0];
-            var array2 = new int[2];
-            Assert.Catch(() => new TriMesh(ImmutableArray.ToIArray(array1), ImmutableArray.ToIArray(array2)));
+            var vertices = new Vector3[0];
+            var indices = new int[2];
+            Assert.Catch(() => new TriMesh(ImmutableArray.ToIArray(vertices), ImmutableArray.ToIArray(indices)));
         }
 
         [Test]
