@@ -48,7 +48,7 @@ namespace Autodesk.Geometry3D
         {
             // True for draws 51..99, so 49 out of 100. The generator is shared and unseeded, so
             // results differ from run to run.
-            return (rng.Next(0, 100) > 50) ? true : false;
+            return rng.Next(0, 100) > 50;
         }
 
         /// <summary>

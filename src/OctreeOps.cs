@@ -72,26 +72,26 @@ namespace Autodesk.Geometry3D
                 var faceIds = mesh.GetFacesFromVertexIndex(index);
                 // A vertex used by no face leaves nothing to test, so every face is tested instead.
                 if (faceIds.Count == 0) faceIds = ImmutableArray.Range(mesh.NumFaces);
-                var closerThanOthers = (from faceId in faceIds.ToEnumerable()
+                var closestPoints = (from faceId in faceIds.ToEnumerable()
                                         let face = mesh.GetFace(faceId)
                                         select Utilities.ClosestPointOnTriangle(face, point)).ToList();
 
                 var dist = float.PositiveInfinity;
                 int closest = -1;
-                for (int i = 0; i < closerThanOthers.Count; i++)
+                for (int i = 0; i < closestPoints.Count; i++)
                 {
                     // Takes a face only when it is strictly closer, so a NaN distance from a face
                     // without area is passed over.
-                    if (closerThanOthers[i].Item1 < dist)
+                    if (closestPoints[i].Item1 < dist)
                     {
-                        dist = closerThanOthers[i].Item1;
+                        dist = closestPoints[i].Item1;
                         closest = i;
                     }
                 }
                 // A mesh without faces has no surface, and returns a point at +infinity as an
                 // empty mesh does.
                 if (closest < 0) return new Vector3(float.PositiveInfinity,float.PositiveInfinity,float.PositiveInfinity);
-                return closerThanOthers[closest].Item2;
+                return closestPoints[closest].Item2;
             }
 
             [Description("Return an array containing the indexes of the n closest points in the octree sorted by distance")]

@@ -65,15 +65,13 @@ namespace Autodesk.Geometry3D
 
             foreach (var oct in leaves)
             {
-                var pts = PointsFromOctant(oct);
-                
-                foreach (var index2 in oct.Indices)
+                foreach (var pointIndex in oct.Indices)
                 {
-                    float distNew = Vector3.DistanceSquared(points[index2], v);
+                    float distNew = Vector3.DistanceSquared(points[pointIndex], v);
                     if (distNew < distance[0])
                     {
                         distance[0] = distNew;
-                        index = index2;
+                        index = pointIndex;
                     }
                 }
             }
@@ -105,18 +103,16 @@ namespace Autodesk.Geometry3D
 
             foreach (var oct in leaves)
             {
-                var pts = PointsFromOctant(oct);
-
-                foreach (var index2 in oct.Indices)
+                foreach (var pointIndex in oct.Indices)
                 {
-                    float distNew = Vector3.DistanceSquared(points[index2], v);
+                    float distNew = Vector3.DistanceSquared(points[pointIndex], v);
 
                     // The new point replaces the worst slot, then bubbles toward the front until
                     // order holds.
                     if (distNew <= distance[lastIndex])
                     {
                         distance[lastIndex] = distNew;
-                        index[lastIndex] = index2;
+                        index[lastIndex] = pointIndex;
 
                         for (int j = lastIndex; j >= 1; j--)
                         {
@@ -151,12 +147,12 @@ namespace Autodesk.Geometry3D
 
             foreach (var oct in leaves)
             {
-                foreach (var index2 in oct.Indices)
+                foreach (var pointIndex in oct.Indices)
                 {
-                    float distNew = Vector3.DistanceSquared(points[index2], v);
+                    float distNew = Vector3.DistanceSquared(points[pointIndex], v);
                     if (distNew <= distSq)
                     {
-                        retVal.Add(index2);
+                        retVal.Add(pointIndex);
                     }
                 }
             }
