@@ -36,9 +36,9 @@ namespace Autodesk.Geometry3D
         /// <summary>
         /// true creates a static scene, false a dynamic one.
         /// </summary>
-        public RayTraceScene CreateRayTraceScene(bool staticOrDynamic)
+        public RayTraceScene CreateRayTraceScene(bool isStatic)
         {
-            return new RayTraceScene(staticOrDynamic);
+            return new RayTraceScene(isStatic);
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace Autodesk.Geometry3D
         private static IntPtr GetDynamicGeometry(RayTraceScene scene, int geometryId)
         {
             CheckScene(scene);
-            if (scene.IsStaticOrDynamic)
+            if (scene.IsStatic)
                 throw new NotDynamicEmbreeSceneException();
             if (!scene.GeometryIdList.Contains(geometryId))
                 throw new InvalidEmbreeGeometryException();

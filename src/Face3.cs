@@ -159,43 +159,42 @@ namespace Autodesk.Geometry3D
             Vector3.Subtract(ref C, ref B, out Vector3 v0);
             Vector3.Subtract(ref A, ref B, out Vector3 v1);
             Vector3.Cross(ref ray.Direction, ref v1, out Vector3 v2);
-            Vector3.Dot(ref v0, ref v2, out float distance1);
+            Vector3.Dot(ref v0, ref v2, out float determinant);
             // A determinant of zero means the ray is parallel to the plane or the triangle is
             // degenerate. The band is tiny, so nearly parallel rays continue.
-            if (distance1 > -1e-45f && distance1 < float.Epsilon)
+            if (determinant > -float.Epsilon && determinant < float.Epsilon)
             {
                 return;
             }
             // The inverse determinant is computed once and scales both weights and the distance.
-            float a = 1f / distance1;
+            float inverseDeterminant = 1f / determinant;
             Vector3.Subtract(ref ray.Position, ref B, out Vector3 v3);
-            Vector3.Dot(ref v3, ref v2, out float num3);
-            num3 *= a;
+            Vector3.Dot(ref v3, ref v2, out float u);
+            u *= inverseDeterminant;
             // u is the weight toward C and must lie in [0,1]. The bounds are inclusive, so hits on
             // edges and corners count.
-            if (num3 < 0.0f || num3 > 1f)
+            if (u < 0.0f || u > 1f)
             {
                 return;
             }
             Vector3.Cross(ref v3, ref v0, out Vector3 v4);
-            Vector3.Dot(ref ray.Direction, ref v4, out float num4);
-            num4 *= a;
+            Vector3.Dot(ref ray.Direction, ref v4, out float w);
+            w *= inverseDeterminant;
 
 
             // w is the weight toward A. u + w ≤ 1 keeps the point on the triangle's side of edge
             // CA.
-            if (num4 < 0.0f || num3 + num4 > 1f)
+            if (w < 0.0f || u + w > 1f)
             {
                 return;
             }
-            float num5 = 0.0f;
-            Vector3.Dot(ref v1, ref v4, out num5);
+            Vector3.Dot(ref v1, ref v4, out float t);
 
 
             // The distance is t in Position + t·Direction, measured in multiples of Direction's
             // length. A negative t lies behind the ray's position, which is no hit.
-            if (num5 * a >= 0f)
-                distance = new float?(num5 * a);
+            if (t * inverseDeterminant >= 0f)
+                distance = t * inverseDeterminant;
         }
 
         /// <summary>
@@ -235,16 +234,16 @@ namespace Autodesk.Geometry3D
         public void IntersectsV2(Ray ray, out float? distance)
         {
             distance = null;
-            // The plane goes through A, B and C. The ray's plane test leaves temp null when there
+            // The plane goes through A, B and C. The ray's plane test leaves t null when there
             // is no hit.
             Plane p = new Plane(A,B,C);
-            float? temp;
-            ray.Intersects(ref p, out temp);
-            if(temp != null)
+            float? t;
+            ray.Intersects(ref p, out t);
+            if(t != null)
             {
                 // Hit point = Position + t·Direction, which is then tested against the triangle.
-                Vector3 point = Vector3.Add(ray.Position, Vector3.Multiply(ray.Direction, (float)temp));
-                if (IsPointInsideTriangle(point)) distance = temp;
+                Vector3 point = Vector3.Add(ray.Position, Vector3.Multiply(ray.Direction, t.Value));
+                if (IsPointInsideTriangle(point)) distance = t;
             }
         }
 

@@ -112,29 +112,29 @@ namespace Autodesk.Geometry3D
             {
                 // The face normal is not unit length, so it is normalized before building the
                 // frame.
-                var fn = face.Normal;
-                fn.Normalize();
+                var normal = face.Normal;
+                normal.Normalize();
 
-                var fb = face.Binormal;
+                var binormal = face.Binormal;
 
                 // Crossing with the binormal gives a vector perpendicular to the normal; it
                 // becomes row 2.
-                var c = VectorOps.Cross(fn, fb);
-                c.Normalize();
+                var yAxis = VectorOps.Cross(normal, binormal);
+                yAxis.Normalize();
 
                 // Recomputing the remaining axis from the other two makes all three rows mutually
                 // orthogonal even if the binormal was not exactly perpendicular to the normal.
-                var fx = VectorOps.Cross(c, fn);
-                fx.Normalize();
+                var xAxis = VectorOps.Cross(yAxis, normal);
+                xAxis.Normalize();
 
                 // Rows 1, 2 and 3 of the matrix hold the X, Y and Z axes; row 4 keeps the identity
                 // translation of zero.
                 return MatrixOps.SetMatrixRow(
                     MatrixOps.SetMatrixRow(
                         MatrixOps.SetMatrixRow(MatrixOps.MatrixIdentity(),
-                        1, fx),
-                    2, c),
-                3, fn);
+                        1, xAxis),
+                    2, yAxis),
+                3, normal);
             }
         }
     }

@@ -63,7 +63,7 @@ namespace Autodesk.Geometry3D
         }
 
         /// <summary>
-        /// Checks if two vectors are prependicular by finding the dot product and seeing if it equal zero within a margin of error.
+        /// Checks if two vectors are perpendicular by finding the dot product and seeing if it equal zero within a margin of error.
         /// </summary>
         public static bool IsPerpendicular(Vector3 v1, Vector3 v2)
         {

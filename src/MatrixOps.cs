@@ -75,7 +75,7 @@ namespace Autodesk.Geometry3D
                 // indices remain and the first is taken, so one row keeps its identity value.
                 // Indices outside 1..3 leave no match, and First() throws.
                 var otherIndex = (new int[] { 1, 2, 3 }).Where(i => i != primaryAxisIndex && i != biasAxisIndex).First();
-                var rm = MatrixIdentity();
+                var matrix = MatrixIdentity();
 
                 // Normalizing the copies keeps every row at unit length. A zero input vector
                 // produces NaN rows.
@@ -83,29 +83,29 @@ namespace Autodesk.Geometry3D
                 biasAxis.Normalize();
 
                 // set primary
-                rm = MatrixOps.SetMatrixRow(rm, primaryAxisIndex, primaryAxis);
+                matrix = MatrixOps.SetMatrixRow(matrix, primaryAxisIndex, primaryAxis);
                 
                 // set other
-                var crossVal = Vector3.Cross(primaryAxis, biasAxis);
+                var crossAxis = Vector3.Cross(primaryAxis, biasAxis);
                 // If the primary and bias axes are parallel, the cross product is zero and the row
                 // becomes NaN.
-                crossVal.Normalize();
-                rm = MatrixOps.SetMatrixRow(rm, otherIndex, crossVal);
+                crossAxis.Normalize();
+                matrix = MatrixOps.SetMatrixRow(matrix, otherIndex, crossAxis);
 
                 // set bias
-                var crossVal2 = Vector3.Cross(crossVal, primaryAxis);
-                crossVal2.Normalize();
+                var realBiasAxis = Vector3.Cross(crossAxis, primaryAxis);
+                realBiasAxis.Normalize();
 
-                rm = MatrixOps.SetMatrixRow(rm, biasAxisIndex, crossVal2);
+                matrix = MatrixOps.SetMatrixRow(matrix, biasAxisIndex, realBiasAxis);
 
                 // The cross-product order depends on which indices are used, so the frame may be
                 // left-handed. Negating the third axis makes the determinant positive again.
-                if (Determinant(rm) < 0.0f)
+                if (Determinant(matrix) < 0.0f)
                 {
-                    rm = MatrixOps.SetMatrixRow(rm, otherIndex, new Vector3(-crossVal.X, -crossVal.Y, -crossVal.Z));
+                    matrix = MatrixOps.SetMatrixRow(matrix, otherIndex, -crossAxis);
                 }
 
-                return rm;
+                return matrix;
             }
 
             /// <summary>

@@ -36,7 +36,7 @@ namespace Autodesk.Geometry3D
                 }
 
                 // MonoGame reads a plane as n.p + D = 0, so D is minus that distance.
-                return new Plane(normalized, -(float)intersects.Value);
+                return new Plane(normalized, -intersects.Value);
             }
 
             [Description("Creates a plane based on a position and direction (as the plane's normal).")]

@@ -51,7 +51,7 @@ namespace Autodesk.Geometry3D
             {
                 float? intersects = ray.Intersects(box);
                 if (intersects.HasValue)
-                    return Tuple.Create(true, (float)intersects.Value);
+                    return Tuple.Create(true, intersects.Value);
                 return Tuple.Create(false, 0.0f);
             }
 
@@ -60,7 +60,7 @@ namespace Autodesk.Geometry3D
             {
                 float? intersects = ray.Intersects(plane);
                 if (intersects.HasValue)
-                    return Tuple.Create(true, (float)intersects.Value);
+                    return Tuple.Create(true, intersects.Value);
                 return Tuple.Create(false, 0.0f);
             }
 
@@ -69,7 +69,7 @@ namespace Autodesk.Geometry3D
             {
                 float? intersects = ray.Intersects(sphere);
                 if (intersects.HasValue)
-                    return Tuple.Create(true, (float)intersects.Value);
+                    return Tuple.Create(true, intersects.Value);
                 return Tuple.Create(false, 0.0f);
             }
         }

@@ -18,17 +18,17 @@ namespace Autodesk.Geometry3D
         public IntPtr SceneIntPtr { get; private set; }
 
         /// <summary>
-        /// if this scene is either static or dynamic
+        /// true if this scene is static, false if it is dynamic
         /// </summary>
-        public bool IsStaticOrDynamic { get; private set; }
+        public bool IsStatic { get; private set; }
 
         /// <summary>
         /// true creates a static coherent scene, false a dynamic one.
         /// </summary>
-        public RayTraceScene( bool staticOrDynamic )
+        public RayTraceScene( bool isStatic )
         {
-            IsStaticOrDynamic = staticOrDynamic;
-            SceneIntPtr = staticOrDynamic ? EmbreeApi.NewScene(SceneFlags.Coherent, TraversalFlags.Single) : EmbreeApi.NewScene( SceneFlags.Dynamic | SceneFlags.Coherent, TraversalFlags.Single);
+            IsStatic = isStatic;
+            SceneIntPtr = isStatic ? EmbreeApi.NewScene(SceneFlags.Coherent, TraversalFlags.Single) : EmbreeApi.NewScene( SceneFlags.Dynamic | SceneFlags.Coherent, TraversalFlags.Single);
             if (SceneIntPtr == IntPtr.Zero)
                   EmbreeApi.CheckLastError();            
         }

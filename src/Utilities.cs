@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework;
 using Autodesk.Sequences;
 
@@ -16,7 +12,7 @@ namespace Autodesk.Geometry3D
     /// </summary>
     public static class Utilities
     {
-        public static float Epsilon = 1e-45f;
+        public static float Epsilon = float.Epsilon;
 
         public static bool NearlyEquals(float x, float y)
         {
@@ -50,11 +46,11 @@ namespace Autodesk.Geometry3D
                 return lineA;
             }
 
-            // This holds the plain segment length, which matches the units of distance.
-            var fullLengthSquared = (lineB - lineA).Length();
+            // The plain segment length, which matches the units of distance.
+            var fullLength = (lineB - lineA).Length();
 
             // point is slightly past edge b? if so closest to b.
-            if (distance > fullLengthSquared)
+            if (distance > fullLength)
             {
                 return lineB;
             }
@@ -72,7 +68,7 @@ namespace Autodesk.Geometry3D
         {
             int npos = 0, nneg = 0;
 
-            var edges = new Vector3[] { vA, vB, vC };
+            var vertices = new Vector3[] { vA, vB, vC };
 
             var plane = new Plane(vA, vB, vC);
 
@@ -81,9 +77,9 @@ namespace Autodesk.Geometry3D
             uint verta = 2;
             for (uint vertb = 0; vertb < 3; vertb++)// next vertex
             {
-                var va = edges[verta];
+                var va = vertices[verta];
 
-                var n = Vector3.Cross(edges[vertb] - va, plane.Normal);
+                var n = Vector3.Cross(vertices[vertb] - va, plane.Normal);
 
                 // The sign of c tells which side of the edge line p lies on. Values within Epsilon
                 // of zero count as on the line.
@@ -317,8 +313,6 @@ namespace Autodesk.Geometry3D
         /// </summary>
         public static IArray<int> IntersectingFacesNaive(TriMesh mesh, Ray ray)
         {
-            var faces = mesh.Faces.ToEnumerable();
-
             var retVal = new List<int>();
 
             for (int i = 0; i < mesh.NumFaces; i++)
@@ -418,17 +412,17 @@ namespace Autodesk.Geometry3D
         /// <summary>
         /// One Embree query per ray. Results keep the input order.
         /// </summary>
-        public static IArray<RayTraceIntersection> FaceRayIntersectionsHelper(RayTraceScene scene, IArray<Ray> xrays)
+        public static IArray<RayTraceIntersection> FaceRayIntersectionsHelper(RayTraceScene scene, IArray<Ray> rays)
         {
             var intersections = new List<RayTraceIntersection>();
             
-            for (int i = 0; i < xrays.Count; i++)
+            for (int i = 0; i < rays.Count; i++)
             {
-                var ray = EmbreeApiWrapper.Intersects(scene.SceneIntPtr, xrays[i]);
+                var intersection = EmbreeApiWrapper.Intersects(scene.SceneIntPtr, rays[i]);
 
-                ray.UpdateData();
+                intersection.UpdateData();
 
-                intersections.Add(ray);
+                intersections.Add(intersection);
             }
 
             return intersections.ToIArray();
@@ -447,13 +441,13 @@ namespace Autodesk.Geometry3D
 
             while(continueRay)
             {
-                var rayModified = EmbreeApiWrapper.Intersects(scene.SceneIntPtr, ray, tnear);
+                var intersection = EmbreeApiWrapper.Intersects(scene.SceneIntPtr, ray, tnear);
 
                 
-                if (rayModified.IsValidHit)
+                if (intersection.IsValidHit)
                 {
-                    rayModified.UpdateData();
-                    intersections.Add(rayModified);
+                    intersection.UpdateData();
+                    intersections.Add(intersection);
                 }
                 else
                 {
@@ -462,7 +456,7 @@ namespace Autodesk.Geometry3D
 
                 // The next query starts slightly beyond raySegmentFar so it does not report the
                 // same face again.
-                tnear += 1.001f * (rayModified.raySegmentFar - tnear);
+                tnear += 1.001f * (intersection.raySegmentFar - tnear);
                 
             }
             
@@ -470,17 +464,17 @@ namespace Autodesk.Geometry3D
             return intersections.ToIArray();
         }
 
-        public static IArray<bool> RayFacesOccludedHelper(RayTraceScene scene, IArray<Ray> xrays)
+        public static IArray<bool> RayFacesOccludedHelper(RayTraceScene scene, IArray<Ray> rays)
         {
             var occluded = new List<bool>();
 
-            for (int i = 0; i < xrays.Count; i++)
+            for (int i = 0; i < rays.Count; i++)
             {
-                var ray = EmbreeApiWrapper.Occludes(scene.SceneIntPtr, xrays[i]);
+                var occlusion = EmbreeApiWrapper.Occludes(scene.SceneIntPtr, rays[i]);
 
                 
                 // Records true where the returned GeometryId is 0.
-                occluded.Add(ray.GeometryId == 0);
+                occluded.Add(occlusion.GeometryId == 0);
             }
 
             return occluded.ToIArray();
@@ -764,22 +758,22 @@ namespace Autodesk.Geometry3D
             {
                 // The next point, wrapping to the first for the last point, so entry i describes
                 // the edge leaving P(i).
-                var anchorPt = points[(i + 1) % points.Count];
-                var originalControlPt = points[i];
-                sharedPoints[i] = (anchorPt + originalControlPt) / 2;
+                var nextPoint = points[(i + 1) % points.Count];
+                var point = points[i];
+                sharedPoints[i] = (nextPoint + point) / 2;
 
-                distToNext[i] = Vector3.Distance(originalControlPt, anchorPt);
+                distToNext[i] = Vector3.Distance(point, nextPoint);
             }
 
             var intersections = new Line[points.Count];
             for (int i = 0; i < points.Count; i++)
             {
                 // take central point and connect them
-                var leftBelow = sharedPoints[i == 0 ? sharedPoints.Length - 1 : i - 1];
+                var previousMidpoint = sharedPoints[i == 0 ? sharedPoints.Length - 1 : i - 1];
 
-                var rightTop = sharedPoints[i];
+                var midpoint = sharedPoints[i];
 
-                intersections[i] = new Line(leftBelow, rightTop);
+                intersections[i] = new Line(previousMidpoint, midpoint);
             }
 
             var centralPoints = new Vector3[points.Count];
@@ -810,7 +804,7 @@ namespace Autodesk.Geometry3D
             {
                 segmentPts[i * 3] = points[i];
 
-                var control1 = intersections[i].B;//starting poitn of the control
+                var control1 = intersections[i].B;//starting point of the control
                 // Segment i ends with the incoming handle of the next point.
                 var control2 = intersections[i + 1].A; //ending point of control
 

@@ -28,12 +28,12 @@ namespace Autodesk.Geometry3D
             public static Vector3 Vector_from_Array(IArray<float> array)
             {
                 // Fill values for the components the input array does not supply.
-                float[] identityValues = new float[] { 0, 0, 0 };
+                float[] zeroValues = new float[] { 0, 0, 0 };
 
                 // Reads only the first three items, so any extra items are ignored; an empty array
                 // yields (0,0,0) and [5] yields (5,0,0).
                 var fixedArray = ImmutableArray.Select(ImmutableArray.Range(3), f => {
-                    return (f >= array.Count) ? identityValues[f] : array[f];
+                    return (f >= array.Count) ? zeroValues[f] : array[f];
                 });
                 return new Vector3(fixedArray[0], fixedArray[1], fixedArray[2]);
             }
