@@ -44,7 +44,7 @@ namespace Autodesk.Geometry3D
         /// <summary>
         /// Attaches the mesh's vertices and triangles to the scene and commits it.
         /// </summary>
-        public unsafe Tuple<RayTraceScene, int> AddGeometry(RayTraceScene scene, TriMesh mesh)
+        public Tuple<RayTraceScene, int> AddGeometry(RayTraceScene scene, TriMesh mesh)
         {
             CheckScene(scene);
             var geometry = EmbreeApi.NewTriangleGeometry();

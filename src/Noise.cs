@@ -143,9 +143,9 @@ namespace Autodesk.Geometry3D
         /// [0,1) and r1 = r0 - 1. Example: 2.25 gives t = 4098.25, b0 = 2, b1 = 3, r0 = 0.25, r1 =
         /// -0.75. Inputs below -4096 make t negative and break the split.
         /// </summary>
-        private static void Setup( out float t, float[] vec, int ii, out int b0, out int b1, out float r0, out float r1 )
+        private static void Setup( out float t, float[] vec, int axis, out int b0, out int b1, out float r0, out float r1 )
         {
-            t  = vec[ii] + Noise.N;
+            t  = vec[axis] + Noise.N;
             b0 = ((int)t) & Noise.BM;
             b1 = (b0 + 1) & Noise.BM;
             r0 = t - (int)t;

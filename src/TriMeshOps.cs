@@ -178,14 +178,14 @@ namespace Autodesk.Geometry3D
             /// Edge-visibility pattern for the six triangle edges of one box side; it is repeated
             /// once per side.
             /// </summary>
-            private static readonly bool[] MONOGAME_QUAD_VISIBILITY_PATTERN = { true, true, false, false, true, true };
+            private static readonly bool[] TRIANGULATED_QUAD_VISIBILITY_PATTERN = { true, true, false, false, true, true };
             private static readonly int QUADS_PER_BOX = 6;
             /// <summary>
             /// 6 entries per side times 6 sides gives 36 values, one for each face-edge of the 12
             /// triangles in the triangulated box.
             /// </summary>
             private static readonly IArray<bool> BOX_EDGE_VISIBILITY =
-                ImmutableArray.ToIArray(Enumerable.Repeat(MONOGAME_QUAD_VISIBILITY_PATTERN, QUADS_PER_BOX).SelectMany(b => b));
+                ImmutableArray.ToIArray(Enumerable.Repeat(TRIANGULATED_QUAD_VISIBILITY_PATTERN, QUADS_PER_BOX).SelectMany(b => b));
 
             /// <summary>
             /// Name of the face-edge channel that CreateBox attaches to the mesh.

@@ -765,7 +765,7 @@ namespace Autodesk.Geometry3D
                 distToNext[i] = Vector3.Distance(point, nextPoint);
             }
 
-            var intersections = new Line[points.Count];
+            var midpointLines = new Line[points.Count];
             for (int i = 0; i < points.Count; i++)
             {
                 // take central point and connect them
@@ -773,11 +773,11 @@ namespace Autodesk.Geometry3D
 
                 var midpoint = sharedPoints[i];
 
-                intersections[i] = new Line(previousMidpoint, midpoint);
+                midpointLines[i] = new Line(previousMidpoint, midpoint);
             }
 
             var centralPoints = new Vector3[points.Count];
-            // intersect central point with line
+            // place the central point on each midpoint line
             for (int i = 0; i < points.Count; i++)
             {
                 var prevDist = distToNext[i == 0 ? distToNext.Length - 1 : i - 1];
@@ -787,14 +787,14 @@ namespace Autodesk.Geometry3D
                 // 0.25.
                 var scaleFactor = prevDist / (prevDist + curDist);
 
-                var lineIntersection = intersections[i];
+                var midpointLine = midpointLines[i];
 
-                centralPoints[i] = Vector3.Lerp(lineIntersection.A, lineIntersection.B, scaleFactor);
+                centralPoints[i] = Vector3.Lerp(midpointLine.A, midpointLine.B, scaleFactor);
             }
 
-            // transform intersection lines, so they are centered at bezier controlpoints
+            // transform midpoint lines, so they are centered at bezier controlpoints
             for (int i = 0; i < points.Count; i++)
-                intersections[i] = intersections[i] + (points[i] - centralPoints[i]);
+                midpointLines[i] = midpointLines[i] + (points[i] - centralPoints[i]);
 
 
             // The layout is anchor, control, control for each of the Count - 1 segments, plus the
@@ -804,9 +804,9 @@ namespace Autodesk.Geometry3D
             {
                 segmentPts[i * 3] = points[i];
 
-                var control1 = intersections[i].B;//starting point of the control
+                var control1 = midpointLines[i].B;//starting point of the control
                 // Segment i ends with the incoming handle of the next point.
-                var control2 = intersections[i + 1].A; //ending point of control
+                var control2 = midpointLines[i + 1].A; //ending point of control
 
                 segmentPts[i * 3 + 1] = control1;
                 segmentPts[i * 3 + 2] = control2;
